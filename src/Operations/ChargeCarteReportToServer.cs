@@ -1,0 +1,25 @@
+using SimServerApp.Tools;
+namespace SimServerApp.Operations
+
+{
+    /// <summary>
+    /// Outcome of a card load; the state field is never set by RechargeByCard.
+    /// </summary>
+    public class ChargeCarteReportToServer: GlobalNetWorkClass
+    {
+
+        public SessionInfo SessionInfo;
+        public string SimNumber;  
+        public ReportStatusTool state;
+        public Operator opt;
+        public string codeRecharge;
+        public double Amount;
+        public double ExpectedAmount;
+        public double oldSolde;
+        public double NewSold;
+
+        public override void Exeute()
+        {
+        }
+    }
+}

@@ -1,0 +1,27 @@
+using SimServerApp.Tools;
+namespace SimServerApp.Operations
+
+{
+    /// <summary>
+    /// Server order to load a recharge card onto the SIM with the given number.
+    /// </summary>
+    public class ChargeCarteToSimServer: GlobalNetWorkClass
+    {
+
+        public string SimNumber;        
+        public ReportStatusTool state;
+        public Operator opt;
+        public string codeRecharge;
+        public double ExpectedAmount;
+
+        public override void Exeute()
+        {
+            // Find returns null when no SIM has this number, and the next call would then throw.
+            BasedSim ready = OperationManager.AllSimsRefference.Find(x => x.PhoneNumber == this.SimNumber);
+            ready.RechargeByCard(this);
+
+        }
+    }
+
+   
+}

@@ -1,0 +1,19 @@
+using SimServerApp.Tools;
+using System;
+namespace SimServerApp.Operations
+
+{
+    /// <summary>
+    /// Carries an offer from the server, queued for processing.
+    /// </summary>
+    public class FlexyToSimServer: GlobalNetWorkClass
+    {
+        public Offer offer;
+
+        public override void Exeute()
+        {
+            Console.WriteLine("OperationManager.AddOrder(offer);");
+            OperationManager.AddOrder(offer);
+        }
+    }
+}

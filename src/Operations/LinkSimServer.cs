@@ -1,0 +1,17 @@
+namespace SimServerApp.Operations
+
+{
+    /// <summary>
+    /// Login request carrying wholesaler credentials.
+    /// </summary>
+    public class LinkSimServer: GlobalNetWorkClass
+    {
+        public int WholesalerID;
+        public string Password;
+        public string SereverMame;
+
+        public override void Exeute()
+        {
+        }
+    }
+}

@@ -1,0 +1,15 @@
+using SimServerApp.Tools;
+
+namespace SimServerApp.Operations
+{
+    /// <summary>
+    /// Returns the user to the link form when the server ends the session.
+    /// </summary>
+    public class LogOutResponse : GlobalNetWorkClass
+    {
+        public override void Exeute()
+        {
+            UniversalScript.ShowForm(UniversalScript.LinkForm);            
+        }
+    }
+}

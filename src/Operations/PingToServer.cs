@@ -1,0 +1,13 @@
+namespace SimServerApp.Operations
+{
+    /// <summary>
+    /// Keep-alive sent to the server; it has no local action.
+    /// </summary>
+    public class PingToServer : GlobalNetWorkClass
+    {
+
+        public override void Exeute()
+        {
+        }
+    }
+}

@@ -1,0 +1,17 @@
+using SimServerApp.Tools;
+using System;
+
+namespace SimServerApp.Operations
+{
+    /// <summary>
+    /// Reply to a ping; records when the server was last heard from.
+    /// </summary>
+    public class PongToClient : GlobalNetWorkClass
+    {
+
+        public override void Exeute()
+        {
+            NetWorkScript.LastConnectedTime = DateTime.Now;
+        }
+    }
+}

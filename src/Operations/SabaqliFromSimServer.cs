@@ -1,0 +1,18 @@
+using SimServerApp.Tools;
+namespace SimServerApp.Operations
+
+{
+    /// <summary>
+    /// Carries an offer along with its session.
+    /// </summary>
+    public class SabaqliFromSimServer: GlobalNetWorkClass
+    {
+
+        public SessionInfo sessionInfo;
+        public Offer offer;
+
+        public override void Exeute()
+        {
+        }
+    }
+}

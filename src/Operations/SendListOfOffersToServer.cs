@@ -1,0 +1,18 @@
+using SimServerApp.Tools;
+namespace SimServerApp.Operations
+
+{
+    /// <summary>
+    /// Sends a single offer to the server.
+    /// </summary>
+    public class SendListOfOffersToServer: GlobalNetWorkClass
+    {
+
+        public SessionInfo SessionInfo;
+        public Offer offer;
+
+        public override void Exeute()
+        {
+        }
+    }
+}

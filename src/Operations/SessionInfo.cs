@@ -1,0 +1,12 @@
+namespace SimServerApp.Operations
+{
+    /// <summary>
+    /// Session identity echoed back to the server in each message.
+    /// </summary>
+    public class SessionInfo
+    {
+        public int Id;
+        public string RandomString;
+
+    }
+}

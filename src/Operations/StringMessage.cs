@@ -1,0 +1,20 @@
+using System;
+namespace SimServerApp.Operations
+
+{
+    /// <summary>
+    /// Server text shown to the user in a message box.
+    /// </summary>
+    public class StringMessage: GlobalNetWorkClass
+    {
+
+        public string Message;
+
+
+        public override void Exeute()
+        {
+            Console.WriteLine("message from server:" + Message);
+            UniversalScript.SendMessagebox(Message);
+        }
+    }
+}
