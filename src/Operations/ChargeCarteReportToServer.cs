@@ -5,6 +5,7 @@ namespace SimServerApp.Operations
     /// <summary>
     /// Outcome of a card load; the state field is never set by RechargeByCard.
     /// </summary>
+    [System.Serializable]
     public class ChargeCarteReportToServer: GlobalNetWorkClass
     {
 

@@ -5,6 +5,7 @@ namespace SimServerApp.Operations
     /// <summary>
     /// Server order to load a recharge card onto the SIM with the given number.
     /// </summary>
+    [System.Serializable]
     public class ChargeCarteToSimServer: GlobalNetWorkClass
     {
 

@@ -6,6 +6,7 @@ namespace SimServerApp.Operations
     /// Sent by the server after a reconnect; the current SIM list is resent only when it is not
     /// empty.
     /// </summary>
+    [System.Serializable]
     public class ConnectedResponse : GlobalNetWorkClass
     {
 

@@ -6,6 +6,7 @@ namespace SimServerApp.Operations
     /// <summary>
     /// Carries an offer from the server, queued for processing.
     /// </summary>
+    [System.Serializable]
     public class FlexyToSimServer: GlobalNetWorkClass
     {
         public Offer offer;

@@ -4,6 +4,7 @@ namespace SimServerApp.Operations
     /// <summary>
     /// Login request carrying wholesaler credentials.
     /// </summary>
+    [System.Serializable]
     public class LinkSimServer: GlobalNetWorkClass
     {
         public int WholesalerID;

@@ -5,6 +5,7 @@ namespace SimServerApp.Operations
     /// <summary>
     /// Returns the user to the link form when the server ends the session.
     /// </summary>
+    [System.Serializable]
     public class LogOutResponse : GlobalNetWorkClass
     {
         public override void Exeute()

@@ -7,6 +7,7 @@ namespace SimServerApp.Operations
     /// <summary>
     /// Stores the session returned by the server for use in later messages.
     /// </summary>
+    [System.Serializable]
     public class LoginResponse: GlobalNetWorkClass
     {
         public SessionInfo SessionInfo;

@@ -5,6 +5,7 @@ namespace SimServerApp.Operations
     /// <summary>
     /// Tells the server that the SIM can take orders.
     /// </summary>
+    [System.Serializable]
     public class MarkSimAsAvailable: GlobalNetWorkClass
     {
         public SessionInfo SessionInfo;

@@ -5,6 +5,7 @@ namespace SimServerApp.Operations
     /// <summary>
     /// Tells the server that the SIM cannot take orders.
     /// </summary>
+    [System.Serializable]
     public class MarkSimAsNotAvailable: GlobalNetWorkClass
     {
         public SessionInfo SessionInfo;

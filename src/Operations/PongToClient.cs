@@ -6,6 +6,7 @@ namespace SimServerApp.Operations
     /// <summary>
     /// Reply to a ping; records when the server was last heard from.
     /// </summary>
+    [System.Serializable]
     public class PongToClient : GlobalNetWorkClass
     {
 

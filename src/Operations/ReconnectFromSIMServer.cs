@@ -5,6 +5,7 @@ namespace SimServerApp.Operations
     /// <summary>
     /// Request to resume an existing session.
     /// </summary>
+    [System.Serializable]
     public class ReconnectFromSIMServer: GlobalNetWorkClass
     {
 

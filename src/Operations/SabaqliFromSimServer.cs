@@ -5,6 +5,7 @@ namespace SimServerApp.Operations
     /// <summary>
     /// Carries an offer along with its session.
     /// </summary>
+    [System.Serializable]
     public class SabaqliFromSimServer: GlobalNetWorkClass
     {
 

@@ -6,6 +6,7 @@ namespace SimServerApp.Operations
     /// <summary>
     /// Sends every SIM summary to the server.
     /// </summary>
+    [System.Serializable]
     public class SendListOfAllsimsToServer: GlobalNetWorkClass
     {
 

@@ -5,6 +5,7 @@ namespace SimServerApp.Operations
     /// <summary>
     /// Sends a single offer to the server.
     /// </summary>
+    [System.Serializable]
     public class SendListOfOffersToServer: GlobalNetWorkClass
     {
 

@@ -13,6 +13,7 @@ namespace SimServerApp.Operations
         No,
         Error
     }
+     [System.Serializable]
      public class SendReportToServer: GlobalNetWorkClass
     {
         public SessionInfo SessionInfo;

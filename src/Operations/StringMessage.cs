@@ -5,6 +5,7 @@ namespace SimServerApp.Operations
     /// <summary>
     /// Server text shown to the user in a message box.
     /// </summary>
+    [System.Serializable]
     public class StringMessage: GlobalNetWorkClass
     {
 

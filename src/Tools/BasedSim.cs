@@ -164,7 +164,7 @@ namespace SimServerApp.Tools
             Console.WriteLine("SIM marked as available" + PhoneNumber);
         }
 
-        public string SendATGetResponse(string dataTosend, bool getReponseOrNot)
+        public string SendATGetResponse(string dataTosend, bool getReponseOrNot = true)
         {
             lock (SerialLocker) //=========================== LOCK
             {

@@ -381,5 +381,13 @@ namespace SimServerApp.Tools
                 NetWorkScript.SendData(chargeCarteReportToServer);
             }
         }
+        public override void Orderhandler1(Offer offer)
+        {
+            throw new NotSupportedException();
+        }
+        public override Balance ReturnBalanceTwo()
+        {
+            throw new NotSupportedException();
+        }
     }
 }

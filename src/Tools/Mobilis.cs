@@ -206,5 +206,17 @@ namespace SimServerApp.Tools
             UpdateBalanceInTheUI();
             return MyBalance;
         }
+        public override void Orderhandler1(Offer offer)
+        {
+            throw new NotSupportedException();
+        }
+        public override void Orderhandler3(Offer offer)
+        {
+            throw new NotSupportedException();
+        }
+        public override Balance ReturnBalanceTwo()
+        {
+            throw new NotSupportedException();
+        }
     }
 }

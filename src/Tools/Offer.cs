@@ -10,6 +10,7 @@ namespace SimServerApp.Tools
     /// and NewBalance is set only when the fresh query succeeds. A targetNumber containing a double
     /// quote or control character ends the order with Error.
     /// </summary>
+    [System.Serializable]
     public class Offer
     {
         /// <summary>

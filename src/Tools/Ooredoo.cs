@@ -551,5 +551,9 @@ namespace SimServerApp.Tools
 
             return ret;
         }
+        public override void Orderhandler1(Offer offer)
+        {
+            throw new NotSupportedException();
+        }
     }
 }

@@ -347,5 +347,13 @@ namespace SimServerApp.Tools
         }
 
 
+        public override void Orderhandler3(Offer offer)
+        {
+            throw new NotSupportedException();
+        }
+        public override Balance ReturnBalanceTwo()
+        {
+            throw new NotSupportedException();
+        }
     }
 }

@@ -5,6 +5,7 @@ namespace SimServerApp.Tools
     /// <summary>
     /// Per-SIM summary that is sent to the server in the full SIM list.
     /// </summary>
+    [System.Serializable]
     public class SimForServer
     {
         public Operator SimOperator;
