@@ -180,14 +180,11 @@ namespace SimServerApp.Tools
                     {
                         try
                         {
-                            _SerialPort.ReceivedBytesThreshold = 50;
-
                             if (_SerialPort.IsOpen)
                                 _SerialPort.Close();
                             _SerialPort.Open();
                             _SerialPort.DiscardInBuffer();
                             _SerialPort.DiscardOutBuffer();
-                            _SerialPort.ReadExisting();
 
                             Console.WriteLine("data to send over PORT:" + nl + dataTosend);
                             _SerialPort.Write(dataTosend + nl);

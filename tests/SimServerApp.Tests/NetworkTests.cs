@@ -93,7 +93,7 @@ namespace SimServerApp.Tests
         [Fact]
         public void AnOrderWithNoSimOfItsOperatorIsReportedNo()
         {
-            OperationManager.Pixs.Clear();
+            Modem.Load();
             using (var server = new FakeServer())
             {
                 var offer = new Offer { opt = Operator.Pix, orderType = OrderType.Order2, targetNumber = "0660000001", ID = 31 };
