@@ -72,9 +72,9 @@ namespace SimServerApp
                 dataGridView1.DataSource = dataSet.Tables[0];
                 DataGridViewCheckBoxColumn cb = new DataGridViewCheckBoxColumn();
                 cb.Name = "isactive";
-                // The checkbox column is added on every display, so scanning twice adds a second
-                // "isactive" column.
-                dataGridView1.Columns.Add(cb);
+                // The checkbox column is added once, so scanning again reuses it.
+                if (!dataGridView1.Columns.Contains("isactive"))
+                    dataGridView1.Columns.Add(cb);
 
                 // Every row starts out checked. This only sets the grid, so sims2 entries stay as
                 // loaded until a cell edit copies the row state back.

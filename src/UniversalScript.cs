@@ -96,8 +96,9 @@ namespace SimServerApp
             #endregion
 
             // The server loop never returns, so it runs on its own thread to keep the UI thread
-            // free.
+            // free; a background thread, so it ends when the windows close.
             Thread thread = new Thread(new ThreadStart(ConnectToserver));
+            thread.IsBackground = true;
             thread.Start();
 
 

@@ -3,7 +3,8 @@ namespace SimServerApp.Operations
 
 {
     /// <summary>
-    /// Outcome of a card load; the state field is never set by RechargeByCard.
+    /// Outcome of a card load; RechargeByCard sets state to Error only when the balance after the
+    /// load could not be read, and then reports the old balance and an Amount of 0.
     /// </summary>
     [System.Serializable]
     public class ChargeCarteReportToServer: GlobalNetWorkClass

@@ -17,8 +17,13 @@ namespace SimServerApp.Operations
 
         public override void Exeute()
         {
-            // Find returns null when no SIM has this number, and the next call would then throw.
+            // Find returns null when no SIM has this number; the order is then only logged.
             BasedSim ready = OperationManager.AllSimsRefference.Find(x => x.PhoneNumber == this.SimNumber);
+            if (ready == null)
+            {
+                System.Console.WriteLine("no sim with number " + SimNumber);
+                return;
+            }
             ready.RechargeByCard(this);
 
         }

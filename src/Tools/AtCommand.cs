@@ -86,9 +86,9 @@ namespace SimServerApp.Tools
                                 if (serialPort.IsOpen) { serialPort.Close(); }
                                 continue;
                             }
-                            // Anything other than all digits counts as a failed try. An empty
-                            // reply passes this check, because All is true for an empty string.
-                            if (!tempobek.All(c => c >= '0' && c <= '9'))
+                            // Anything other than all digits, or an empty reply, counts as a
+                            // failed try.
+                            if (tempobek.Length == 0 || !tempobek.All(c => c >= '0' && c <= '9'))
                             //Veifying if data obtained is numbers
                             {
 
@@ -143,7 +143,7 @@ namespace SimServerApp.Tools
                                 Console.WriteLine("treated data: " + tempobek);
                                 // Takes the 9 digits after the first "213" and puts "0" in front,
                                 // for example "...213551234567..." becomes "0551234567". With no
-                                // "213", IndexOf gives -1 and the digits are read from index 2.
+                                // "213" the result is null.
                                 tempobek = MGetDjezzyNumber(tempobek);
                                 Console.WriteLine("this is the number " + tempobek);
 
@@ -378,6 +378,8 @@ namespace SimServerApp.Tools
                     }
 
                 }
+                // Closes the port whatever the last try left, so later scans and the SIMs can open it.
+                serialPort.Dispose();
 
 
 
@@ -566,7 +568,8 @@ namespace SimServerApp.Tools
 
 
                 Console.WriteLine("72 failed data null");
-                // This marker text goes on to the number parser, which then finds no "213".
+                // This marker text goes on to the number parser, which then finds no "213" and
+                // returns null.
                 return "72f";
             }
 
@@ -584,6 +587,10 @@ namespace SimServerApp.Tools
             Console.WriteLine("datais: " + incomingData);
 
             incomingData = MSpaceRemover(incomingData);
+            if (incomingData.IndexOf("213") < 0)
+            {
+                return null;
+            }
             incomingData = "0" + incomingData.Substring(incomingData.IndexOf("213") + 3, 9);
 
             return incomingData;

@@ -144,8 +144,8 @@ namespace SimServerApp.Tools
 
             while (NetworkAvailable == false)
             {
-                AutoResetEvent autoreset = new AutoResetEvent(false);
-                autoreset.WaitOne(30000);
+                using (AutoResetEvent autoreset = new AutoResetEvent(false))
+                    autoreset.WaitOne(30000);
 
                 Balance bblnc = ReturnBalance();
 
@@ -251,12 +251,14 @@ namespace SimServerApp.Tools
                             }
                             else
                             {
+                                _SerialPort.Close();
                                 return string.Empty;
                             }
 
                         }
                         catch (Exception ex)
                         {
+                            _SerialPort.Close();
                             Console.WriteLine("ATATAZTATATATATATATATATATATATATATATATATATATATA " + ex.ToString());
                             Console.WriteLine("ATATAZTATATATATATATATATATATATATATATATATATATATA ");
                             Console.WriteLine("ATATAZTATATATATATATATATATATATATATATATATATATATA ");

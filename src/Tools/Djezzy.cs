@@ -85,7 +85,7 @@ namespace SimServerApp.Tools
                     Console.WriteLine("Operation Fail");
                     offer.offerStatus = ReportStatusTool.No;
                 }
-                else if ((oldBalancee.CurrentBalance - b.CurrentBalance) == offer.amount)
+                else if (Math.Abs(oldBalancee.CurrentBalance - b.CurrentBalance - offer.amount) < 0.001)
                 {
                     Console.WriteLine("Operation Success");
                     offer.offerStatus = ReportStatusTool.Yes;
@@ -164,7 +164,7 @@ namespace SimServerApp.Tools
                         offer.offerStatus = ReportStatusTool.No;
                       
                     }
-                    else if ((oldBalancee.CurrentBalance - b.CurrentBalance) == offer.amount)
+                    else if (Math.Abs(oldBalancee.CurrentBalance - b.CurrentBalance - offer.amount) < 0.001)
                     {
                         Console.WriteLine("old balance - new balance = amount oss 1");
                         offer.offerStatus = ReportStatusTool.Yes;                  
@@ -200,7 +200,8 @@ namespace SimServerApp.Tools
                 Console.WriteLine("oldbalance " + oldbalance.ToString());
 
                 string erase = SendATGetResponse(chargeCarteToSimServer.codeRecharge, true);
-                double newBalance = ReturnBalance().CurrentBalance;
+                Balance balanceAfter = ReturnBalance();
+                double newBalance = balanceAfter.OperationSucccess ? balanceAfter.CurrentBalance : oldbalance;
                 Console.WriteLine("new balance " + newBalance.ToString());
 
                 ChargeCarteReportToServer chargeCarteReportToServer = new ChargeCarteReportToServer();
@@ -212,6 +213,8 @@ namespace SimServerApp.Tools
                 chargeCarteReportToServer.ExpectedAmount = chargeCarteToSimServer.ExpectedAmount;
                 chargeCarteReportToServer.oldSolde = oldbalance;
                 chargeCarteReportToServer.NewSold = newBalance;
+                if (!balanceAfter.OperationSucccess)
+                    chargeCarteReportToServer.state = ReportStatusTool.Error;
                 NetWorkScript.SendData(chargeCarteReportToServer);
             }
         }
@@ -267,7 +270,7 @@ namespace SimServerApp.Tools
                     balance.OperationSucccess = false;
                 }
                 numberOfRetry++;
-                if (numberOfRetry > NumberOfTries)
+                if (balance.OperationSucccess == false && numberOfRetry > NumberOfTries)
                 {
                     balance.OperationSucccess = false;
                     NetworkAvailable = false;

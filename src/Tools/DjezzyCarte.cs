@@ -136,14 +136,14 @@ namespace SimServerApp.Tools
             {
                 offer.NewBalance = MybalanceTwo.CurrentBalance;
                 // Unchanged balance is No, a drop of exactly amount is Yes, and anything else,
-                // including a rise, is Error. The comparison is exact on doubles. Example with old
+                // including a rise, is Error. The drop is compared within 0.001. Example with old
                 // 1000 and amount 100: new 900 gives Yes, new 950 gives Error, new 1000 gives No.
                 if (mybalanceTmp.CurrentBalance == MybalanceTwo.CurrentBalance)
                 {
                     Console.WriteLine("Operation Fail");
                     offer.offerStatus = Operations.ReportStatusTool.No;
                 }
-                else if (mybalanceTmp.CurrentBalance - MybalanceTwo.CurrentBalance == offer.amount)
+                else if (Math.Abs(mybalanceTmp.CurrentBalance - MybalanceTwo.CurrentBalance - offer.amount) < 0.001)
                 {
                     Console.WriteLine("Operation Success");
                     offer.offerStatus = Operations.ReportStatusTool.Yes;
@@ -236,7 +236,7 @@ namespace SimServerApp.Tools
                         Console.WriteLine("old balance equal to new balance oss 2");
                         offer.offerStatus = Operations.ReportStatusTool.No;
                     }
-                    else if (mybalanceTmp.CurrentBalance - MybalanceTwo.CurrentBalance == offer.amount)
+                    else if (Math.Abs(mybalanceTmp.CurrentBalance - MybalanceTwo.CurrentBalance - offer.amount) < 0.001)
                     {
                         Console.WriteLine("old balance - new balance = amount oss 1");
                         offer.offerStatus = Operations.ReportStatusTool.Yes;
@@ -335,7 +335,7 @@ namespace SimServerApp.Tools
                 }
 
                 i++;
-                if (i > NumberOfTries)
+                if (!MyBalance.OperationSucccess && i > NumberOfTries)
                 {
                     MyBalance.OperationSucccess = false;
                     NetworkAvailable = false;
@@ -365,7 +365,8 @@ namespace SimServerApp.Tools
                  SendATGetResponse("AT+CUSD=1,\"" + chargeCarteToSimServer.codeRecharge + "\",15",true);
                  // Replies 1 to the menu opened by the card code, within the same session.
                  SendATGetResponse("AT+CUSD=1,\"1\",15", true);
-                double balancenew = ReturnBalance().CurrentBalance;
+                Balance balanceAfter = ReturnBalance();
+                double balancenew = balanceAfter.OperationSucccess ? balanceAfter.CurrentBalance : balanceold;
                 Console.WriteLine("new balance " + balancenew.ToString());
                 Operations.ChargeCarteReportToServer chargeCarteReportToServer = new Operations.ChargeCarteReportToServer();
                 chargeCarteReportToServer.SessionInfo = UniversalScript.sessionInfo;
@@ -378,6 +379,8 @@ namespace SimServerApp.Tools
                 chargeCarteReportToServer.ExpectedAmount = chargeCarteToSimServer.ExpectedAmount;
                 chargeCarteReportToServer.oldSolde = balanceold;
                 chargeCarteReportToServer.NewSold = balancenew;
+                if (!balanceAfter.OperationSucccess)
+                    chargeCarteReportToServer.state = Operations.ReportStatusTool.Error;
                 NetWorkScript.SendData(chargeCarteReportToServer);
             }
         }

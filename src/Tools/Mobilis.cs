@@ -112,7 +112,7 @@ namespace SimServerApp.Tools
                     Console.WriteLine("Operation Fail");
                     offer.offerStatus = Operations.ReportStatusTool.No;
                 }
-                else if (mybalanceTmp.CurrentBalance - MybalanceTwo.CurrentBalance == offer.amount)
+                else if (Math.Abs(mybalanceTmp.CurrentBalance - MybalanceTwo.CurrentBalance - offer.amount) < 0.001)
                 {
                     Console.WriteLine("Operation Success");
                     offer.offerStatus = Operations.ReportStatusTool.Yes;
@@ -167,9 +167,9 @@ namespace SimServerApp.Tools
                     Console.WriteLine("Sold: " + MyBalanceAtResp);
                     if (MyBalanceAtResp != null)
                     {
-                        // TryParse uses the current culture's separators. The same reply can
-                        // therefore parse differently on machines with other regional settings.
-                        if (double.TryParse(MyBalanceAtResp, out BalanceAsDouble))
+                        // The invariant culture's separators ("." decimal, "," group) read the
+                        // reply the same on every machine, as for the other operators.
+                        if (double.TryParse(MyBalanceAtResp, System.Globalization.NumberStyles.Float | System.Globalization.NumberStyles.AllowThousands, System.Globalization.CultureInfo.InvariantCulture, out BalanceAsDouble))
                         {
                             MyBalance.CurrentBalance = BalanceAsDouble;
                             BalanceD = BalanceAsDouble;
@@ -195,7 +195,7 @@ namespace SimServerApp.Tools
                 }
 
                 i++;
-                if (i > NumberOfTries)
+                if (!MyBalance.OperationSucccess && i > NumberOfTries)
                 {
                     MyBalance.OperationSucccess = false;
                     NetworkAvailable = false;

@@ -6,7 +6,7 @@ namespace SimServerApp.Tools
     /// In the shown handlers, the USSD code fields are templates: NUM, PIN and AMOUNT are replaced
     /// before sending. Order2 sends the first two codes and Order3 sends three. confirmationNumber
     /// is the 1-based step whose reply must contain offerHashFinder. Status is Yes only when
-    /// OldBalance minus NewBalance equals amount exactly. OldBalance comes from the cached balance,
+    /// OldBalance minus NewBalance equals amount within 0.001. OldBalance comes from the cached balance,
     /// and NewBalance is set only when the fresh query succeeds. A targetNumber containing a double
     /// quote or control character ends the order with Error.
     /// </summary>

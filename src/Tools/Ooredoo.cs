@@ -130,7 +130,7 @@ namespace SimServerApp.Tools
                         offer.offerStatus = ReportStatusTool.No;
                     }
 
-                    else if (Operation1Balance.CurrentBalance - Operation2Balance.CurrentBalance == (offer.amount + offer.sabaqliExpectedAount))
+                    else if (Math.Abs(Operation1Balance.CurrentBalance - Operation2Balance.CurrentBalance - (offer.amount + offer.sabaqliExpectedAount)) < 0.001)
                     {
                         Console.WriteLine("old balance - new balance = amount oss 1");
                         offer.offerStatus = ReportStatusTool.Yes;
@@ -231,7 +231,7 @@ namespace SimServerApp.Tools
                     offer.offerStatus = ReportStatusTool.No;
                 }
 
-                else if (Operation1Balance.CurrentBalance - Operation2Balance.CurrentBalance == (offer.amount + offer.sabaqliExpectedAount))
+                else if (Math.Abs(Operation1Balance.CurrentBalance - Operation2Balance.CurrentBalance - (offer.amount + offer.sabaqliExpectedAount)) < 0.001)
                 {
                     Console.WriteLine("old balance - new balance = amount oss 1");
                     offer.offerStatus = ReportStatusTool.Yes;
@@ -344,7 +344,7 @@ namespace SimServerApp.Tools
                         Console.WriteLine("old balance equal to new balance oss 2");
                         offer.offerStatus = ReportStatusTool.No;
                     }
-                    else if (Operation1Balance.CurrentBalance - Operation2Balance.CurrentBalance == (offer.amount + offer.sabaqliExpectedAount))
+                    else if (Math.Abs(Operation1Balance.CurrentBalance - Operation2Balance.CurrentBalance - (offer.amount + offer.sabaqliExpectedAount)) < 0.001)
                     {
                         Console.WriteLine("old balance - new balance = amount oss 1");
                         offer.offerStatus = ReportStatusTool.Yes;
@@ -367,7 +367,7 @@ namespace SimServerApp.Tools
                         Console.WriteLine("old balance equal to new balance oss 2");
                         offer.offerStatus = ReportStatusTool.No;
                     }
-                    else if (Operation1Balance.CurrentBalance - Operation2Balance.CurrentBalance == offer.amount)
+                    else if (Math.Abs(Operation1Balance.CurrentBalance - Operation2Balance.CurrentBalance - offer.amount) < 0.001)
                     {
                         Console.WriteLine("old balance - new balance = amount oss 1");
                         offer.offerStatus = ReportStatusTool.Yes;
@@ -404,7 +404,8 @@ namespace SimServerApp.Tools
                 SendATGetResponse("AT+CUSD=1,\"" + chargeCarteToSimServer.codeRecharge + "\",15", true);
 
                 //balance after
-                double BalanceAfter = ReturnBalanceTwo().CurrentBalance;
+                Balance balanceAfter = ReturnBalanceTwo();
+                double BalanceAfter = balanceAfter.OperationSucccess ? balanceAfter.CurrentBalance : BalanceBefore;
                 Console.WriteLine("new balance " + BalanceAfter.ToString());
 
                 //recharge recodes
@@ -417,6 +418,8 @@ namespace SimServerApp.Tools
                 chargeCarteReportToServer.ExpectedAmount = chargeCarteToSimServer.ExpectedAmount;
                 chargeCarteReportToServer.oldSolde = BalanceBefore;
                 chargeCarteReportToServer.NewSold = BalanceAfter;
+                if (!balanceAfter.OperationSucccess)
+                    chargeCarteReportToServer.state = ReportStatusTool.Error;
                 NetWorkScript.SendData(chargeCarteReportToServer);
             }
         }
@@ -472,7 +475,7 @@ namespace SimServerApp.Tools
                     ret.OperationSucccess = false;
                 }
                 TryCount++;
-                if (TryCount > NumberOfTries)
+                if (ret.OperationSucccess == false && TryCount > NumberOfTries)
                 {
                     ret.OperationSucccess = false;
                     NetworkAvailable = false;
@@ -539,7 +542,7 @@ namespace SimServerApp.Tools
                     ret.OperationSucccess = false;
                 }
                 TryCount++;
-                if (TryCount > NumberOfTries)
+                if (ret.OperationSucccess == false && TryCount > NumberOfTries)
                 {
                     ret.OperationSucccess = false;
                     NetworkAvailable = false;

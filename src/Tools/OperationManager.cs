@@ -243,12 +243,13 @@ namespace SimServerApp.Tools
             {
                 if (basedSim.SimOperator == Operator.Ooredoo)
                 {
-                    Ooredoos.Add((Ooredoo)basedSim);
+                    lock (SimsLockerOoredoo) Ooredoos.Add((Ooredoo)basedSim);
                 }
                 else if (basedSim.SimOperator == Operator.Djezzy)
                 {
                     // A card in card mode returns to DjezzyCartes; any other Djezzy card returns
-                    // to Djezzys.
+                    // to Djezzys. Lock order is Djezzy, then DjezzyCarte, as in the moves below.
+                    lock (SimsLockerDjezzy) lock (SimsLockerDjezzyCarte)
                     if (DjezzyCartesList.Contains(basedSim))
                     {
                         DjezzyCartes.Add((Djezzy)basedSim);
@@ -261,11 +262,11 @@ namespace SimServerApp.Tools
                 }
                 else if (basedSim.SimOperator == Operator.Mobilis)
                 {
-                    Mobiliss.Add((Mobilis)basedSim);
+                    lock (SimsLockerMobilis) Mobiliss.Add((Mobilis)basedSim);
                 }
                 else if (basedSim.SimOperator == Operator.Pix)
                 {
-                    Pixs.Add((Pix)basedSim);
+                    lock (SimsLockerPix) Pixs.Add((Pix)basedSim);
                 }
 
                 RemoveFromBusySims(basedSim);
@@ -309,42 +310,42 @@ namespace SimServerApp.Tools
 
             if (basedSim.SimOperator == Operator.Djezzy)
             {
-                // CheckOrderDjezzy is called with the card lock already held and then takes the
-                // offer lock inside it.
+                // CheckOrderDjezzy runs after the card lock is released, since it takes the offer
+                // lock first and then the card lock.
                 lock (SimsLockerDjezzy)
                 {
                     Djezzys.Add((Djezzy)basedSim);
-                    CheckOrderDjezzy();
                 }
+                CheckOrderDjezzy();
             }
             else if (basedSim.SimOperator == Operator.Mobilis)
             {
                 lock (SimsLockerMobilis)
                 {
                     Mobiliss.Add((Mobilis)basedSim);
-                    CheckOrderMobilis();
 
 
                 }
+                CheckOrderMobilis();
             }
             else if (basedSim.SimOperator == Operator.Ooredoo)
             {
                 lock (SimsLockerOoredoo)
                 {
                     Ooredoos.Add((Ooredoo)basedSim);
-                    CheckOrderOoredoo();
 
                 }
+                CheckOrderOoredoo();
             }
             else if (basedSim.SimOperator == Operator.Pix)
             {
                 lock (SimsLockerPix)
                 {
                     Pixs.Add((Pix)basedSim);
-                    CheckOrderPix();
 
 
                 }
+                CheckOrderPix();
             }
             else
             {
@@ -986,7 +987,7 @@ namespace SimServerApp.Tools
             {
                 Console.WriteLine("OffersOoredoo.Enqueue(offer);");
 
-                OffersOoredoo.Enqueue(offer);
+                lock (OfferLockerOoredoo) OffersOoredoo.Enqueue(offer);
                 Console.WriteLine("CheckOrderOoredoo();");
                 CheckOrderOoredoo();
 
@@ -995,7 +996,7 @@ namespace SimServerApp.Tools
             {
                 Console.WriteLine("OffersDjezzy.Enqueue(offer);");
 
-                OffersDjezzy.Enqueue(offer);
+                lock (OfferLockerDjezzy) OffersDjezzy.Enqueue(offer);
                 Console.WriteLine("CheckOrderDjezzy();();");
 
                 CheckOrderDjezzy();
@@ -1006,7 +1007,7 @@ namespace SimServerApp.Tools
             {
                 Console.WriteLine("OffersMobilis.Enqueue(offer);");
                 
-                OffersMobilis.Enqueue(offer);
+                lock (OfferLockerMobilis) OffersMobilis.Enqueue(offer);
                 Console.WriteLine("CheckOrderMobilis();");
 
                 CheckOrderMobilis();
@@ -1016,7 +1017,7 @@ namespace SimServerApp.Tools
             {
                 Console.WriteLine("OffersPix.Enqueue(offer);");
 
-                OffersPix.Enqueue(offer);
+                lock (OfferLockerPix) OffersPix.Enqueue(offer);
                 Console.WriteLine("CheckOrderPix();");
 
                 CheckOrderPix();
@@ -1162,8 +1163,8 @@ namespace SimServerApp.Tools
 
             if (movedDjezzy != null)
             {
-                // Added after the card-mode lock is released.
-                Djezzys.Add(movedDjezzy);
+                // Added after the card-mode lock is released, and waiting offers are checked.
+                AddSimToWork(movedDjezzy);
             }
 
             Console.WriteLine("simchanged to djezzycartelist");

@@ -232,9 +232,10 @@ namespace SimServerApp.Tools
                 {
                     Console.WriteLine("recharge code rejected");
                 }
-                // ReturnBalance retries itself; if every try fails CurrentBalance stays at its
-                // default, so Amount can come out as a large negative value.
-                double newBalance = ReturnBalance().CurrentBalance;
+                // ReturnBalance retries itself; if every try fails the old balance stands, so
+                // Amount is 0 and the report's state is Error.
+                Balance balanceAfter = ReturnBalance();
+                double newBalance = balanceAfter.OperationSucccess ? balanceAfter.CurrentBalance : oldBalance;
                 Console.WriteLine("new balance " + newBalance);
                 ChargeCarteReportToServer chargeCarteReportToServer = new ChargeCarteReportToServer();
                 chargeCarteReportToServer.SessionInfo = UniversalScript.sessionInfo;                
@@ -247,6 +248,8 @@ namespace SimServerApp.Tools
                 chargeCarteReportToServer.ExpectedAmount = chargeCarteToSimServer.ExpectedAmount;
                 chargeCarteReportToServer.oldSolde = oldBalance;
                 chargeCarteReportToServer.NewSold = newBalance;
+                if (!balanceAfter.OperationSucccess)
+                    chargeCarteReportToServer.state = ReportStatusTool.Error;
                 NetWorkScript.SendData(chargeCarteReportToServer);
             }
 
@@ -318,7 +321,7 @@ namespace SimServerApp.Tools
                 timer++;
                 // With NumberOfTries n the loop makes n + 1 attempts before giving up and marking
                 // the network unavailable.
-                if (timer > NumberOfTries)
+                if (balance.OperationSucccess == false && timer > NumberOfTries)
                 {
                     balance.OperationSucccess = false;
                     NetworkAvailable = false;

@@ -59,7 +59,8 @@ namespace SimServerApp.Tools
 
         public static void SerialiseToFile(object obj, string path)
         {
-            var xmlSerializer = new XmlSerializer(obj.GetType());
+            // A null object is written as a nil element, which reads back as no object.
+            var xmlSerializer = new XmlSerializer(obj == null ? typeof(object) : obj.GetType());
             if (File.Exists(path))
             {
                 // The file is deleted first, so the append-mode writer below always starts from an

@@ -26,6 +26,9 @@ class Modem:
 
     def command(self, line):
         if line == "AT+CGSN":
+            if self.args.slow_imei:
+                self.args.slow_imei = False
+                return ""
             return self.args.imei + "\r\n" + OK
         if line == "AT+COPS?":
             return '+COPS: 0,0,"%s"\r\n%s' % (self.args.operator, OK)
@@ -133,6 +136,7 @@ def main():
     parser.add_argument("--fee", type=float, default=0, help="taken with each transfer")
     parser.add_argument("--loan", type=float, default=0, help="an unpaid loan")
     parser.add_argument("--card-value", type=int, default=1000)
+    parser.add_argument("--slow-imei", action="store_true", help="echo the first AT+CGSN, but answer nothing")
     args = parser.parse_args()
 
     master, slave = os.openpty()

@@ -35,6 +35,8 @@ namespace SimServerApp.Tests
                 var saved = (SessionInfo)Serializer.DeSerialiseFromfile(typeof(SessionInfo), UniversalScript.pathLoginData);
                 Assert.Equal(5, saved.Id);
                 Assert.Equal("login-abc", saved.RandomString);
+                UniversalScript.sessionInfo = null;
+                Assert.Null(UniversalScript.sessionInfo);
             }
         }
 

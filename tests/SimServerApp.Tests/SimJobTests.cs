@@ -3,6 +3,7 @@ using SimServerApp.Tools;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
+using System.Windows.Forms;
 using Xunit;
 
 namespace SimServerApp.Tests
@@ -35,10 +36,10 @@ namespace SimServerApp.Tests
         [Fact]
         public void ScanFindsEachOperatorsSim()
         {
-            using (var djezzy = new Modem(Operator.Djezzy, "Djezzy", "0551000001"))
-            using (var ooredoo = new Modem(Operator.Ooredoo, "Ooredoo", "0771000002"))
-            using (var mobilis = new Modem(Operator.Mobilis, "Mobilis", "0660000003"))
-            using (var pix = new Modem(Operator.Pix, "Mobilis", "0791000004"))
+            using (var djezzy = new Modem(Operator.Djezzy, "Djezzy", "0551000001", "--slow-imei"))
+            using (var ooredoo = new Modem(Operator.Ooredoo, "Ooredoo", "0771000002", "--slow-imei"))
+            using (var mobilis = new Modem(Operator.Mobilis, "Mobilis", "0660000003", "--slow-imei"))
+            using (var pix = new Modem(Operator.Pix, "Mobilis", "0791000004", "--slow-imei"))
             using (var form = new ScanForm())
             {
                 form.Show();
@@ -52,6 +53,10 @@ namespace SimServerApp.Tests
                     Assert.Equal(modem.Imei, sim.Cgn);
                     Assert.Equal(modem.Port, sim.Port);
                 }
+                form.DisplayScannedSims();
+                var grid = form.Controls.OfType<DataGridView>().Single();
+                Assert.Single(grid.Columns.Cast<DataGridViewColumn>(), c => c.Name == "isactive");
+                Assert.Null(AtCommand.MGetDjezzyNumber("Service indisponible"));
             }
         }
 
@@ -70,6 +75,13 @@ namespace SimServerApp.Tests
                 Assert.Equal(300, sms.Single(s => s.PhoneNumber == ooredoo.Number).balanceTwo);
                 Assert.Equal(1200, sms.Single(s => s.PhoneNumber == mobilis.Number).balance);
                 Assert.Equal(900, sms.Single(s => s.PhoneNumber == pix.Number).balance);
+                foreach (var sim in OperationManager.AllSimsRefference)
+                {
+                    sim.NumberOfTries = 0;
+                    Assert.True(sim.ReturnBalance().OperationSucccess);
+                    Assert.True(sim.SimOperator != Operator.Ooredoo || sim.ReturnBalanceTwo().OperationSucccess);
+                    Assert.True(sim.NetworkAvailable);
+                }
             }
         }
 
@@ -173,6 +185,16 @@ namespace SimServerApp.Tests
                     Assert.Equal(card.SimNumber, report.SimNumber);
                     Assert.Equal(card.opt == Operator.Ooredoo ? 500 : 1000, report.Amount);
                 }
+                djezzy.Stop();
+                ooredoo.Stop();
+                pix.Stop();
+                foreach (var card in cards)
+                {
+                    server.Send(card);
+                    var report = server.Next<ChargeCarteReportToServer>();
+                    Assert.Equal(ReportStatusTool.Error, report.state);
+                    Assert.Equal(0, report.Amount);
+                }
             }
         }
 
@@ -232,6 +254,21 @@ namespace SimServerApp.Tests
         }
 
         [Fact]
+        public void ADropOfTheAmountInCentimesIsYes()
+        {
+            using (var djezzy = new Modem(Operator.Djezzy, "Djezzy", "0551000151", "--balance 16.10"))
+            using (var ooredoo = new Modem(Operator.Ooredoo, "Ooredoo", "0771000152", "--balance 16.10"))
+            using (var mobilis = new Modem(Operator.Mobilis, "Mobilis", "0660000153", "--balance 16.10"))
+            using (var server = new FakeServer())
+            {
+                Modem.Load(djezzy, ooredoo, mobilis);
+                Assert.Equal(ReportStatusTool.Yes, Report(server, Transfer(Operator.Djezzy, "*610*NUM*AMOUNT*PIN#", 10)).offerStatus);
+                Assert.Equal(ReportStatusTool.Yes, Report(server, Transfer(Operator.Ooredoo, "*581*NUM*AMOUNT*PIN#", 10)).offerStatus);
+                Assert.Equal(ReportStatusTool.Yes, Report(server, Transfer(Operator.Mobilis, "*610*NUM*AMOUNT*PIN#", 10)).offerStatus);
+            }
+        }
+
+        [Fact]
         public void AConfirmationReplyWithoutTheHashFinderStopsTheCodes()
         {
             using (var djezzy = new Modem(Operator.Djezzy, "Djezzy", "0551000101", "--balance 1000"))
@@ -275,6 +312,29 @@ namespace SimServerApp.Tests
                 var second = server.Next<SendReportToServer>().offer;
                 Assert.Equal(ReportStatusTool.Yes, second.offerStatus);
                 Assert.Equal(700, second.NewBalance);
+            }
+        }
+
+        [Fact]
+        public void ASimBackAtWorkServesAWaitingOfferWhileAnotherArrives()
+        {
+            using (var djezzy = new Modem(Operator.Djezzy, "Djezzy", "0551000141", "--balance 1000"))
+            using (var server = new FakeServer())
+            {
+                Modem.Load(djezzy);
+                var sim = Modem.Sim(djezzy);
+                // The SIM is out of work and counted busy, so the slow offer waits for it.
+                OperationManager.Djezzys.Remove((Djezzy)sim);
+                OperationManager.AddToBusySims(sim);
+                var slow = Transfer(Operator.Djezzy, "*610*NUM*AMOUNT*PIN#", 100);
+                slow.firstUSSDCode = "AT";
+                OperationManager.AddOrder(slow);
+                OperationManager.RemoveFromBusySims(sim);
+                new Thread(() => OperationManager.AddSimToWork(sim)) { IsBackground = true }.Start();
+                FakeServer.Eventually(() => OperationManager.IsSimInBusyList(Operator.Djezzy));
+                new Thread(() => OperationManager.AddOrder(Transfer(Operator.Djezzy, "*610*NUM*AMOUNT*PIN#", 100))) { IsBackground = true }.Start();
+                Assert.Equal(ReportStatusTool.No, server.Next<SendReportToServer>().offer.offerStatus);
+                Assert.Equal(ReportStatusTool.Yes, server.Next<SendReportToServer>().offer.offerStatus);
             }
         }
 
