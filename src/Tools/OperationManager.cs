@@ -248,7 +248,7 @@ namespace SimServerApp.Tools
                 else if (basedSim.SimOperator == Operator.Djezzy)
                 {
                     // A card in card mode returns to DjezzyCartes; any other Djezzy card returns
-                    // to Djezzys. Lock order is Djezzy, then DjezzyCarte, as in the moves below.
+                    // to Djezzys. Lock order is Djezzy, then DjezzyCarte, as in MoveSimFromDjezzysToDjezzyCartes.
                     lock (SimsLockerDjezzy) lock (SimsLockerDjezzyCarte)
                     if (DjezzyCartesList.Contains(basedSim))
                     {
