@@ -117,7 +117,7 @@ namespace SimServerApp
                 Console.WriteLine("Start connecting to the server");
                 NetWorkScript.Connect();
                 NetWorkScript.ReceiveData();
-                NetWorkScript.DisconectIfConnetionLostp();
+                NetWorkScript.DisconnectIfConnectionLost();
                 Console.WriteLine("AutoResetEvent1 wait one");
                 AutoResetEvent1.WaitOne();
                 Console.WriteLine("event set");

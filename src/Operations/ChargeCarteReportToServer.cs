@@ -20,7 +20,7 @@ namespace SimServerApp.Operations
         public double oldSolde;
         public double NewSold;
 
-        public override void Exeute()
+        public override void Execute()
         {
         }
     }

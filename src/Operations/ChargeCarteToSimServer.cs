@@ -15,10 +15,10 @@ namespace SimServerApp.Operations
         public string codeRecharge;
         public double ExpectedAmount;
 
-        public override void Exeute()
+        public override void Execute()
         {
             // Find returns null when no SIM has this number; the order is then only logged.
-            BasedSim ready = OperationManager.AllSimsRefference.Find(x => x.PhoneNumber == this.SimNumber);
+            BasedSim ready = OperationManager.AllSimsReference.Find(x => x.PhoneNumber == this.SimNumber);
             if (ready == null)
             {
                 System.Console.WriteLine("no sim with number " + SimNumber);

@@ -10,7 +10,7 @@ namespace SimServerApp.Operations
     public class ConnectedResponse : GlobalNetWorkClass
     {
 
-        public override void Exeute()
+        public override void Execute()
         {
             System.Console.WriteLine("reconnected success going to send all sim to server");
             if (OperationManager.sms.Count > 0)

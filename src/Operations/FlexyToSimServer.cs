@@ -11,7 +11,7 @@ namespace SimServerApp.Operations
     {
         public Offer offer;
 
-        public override void Exeute()
+        public override void Execute()
         {
             Console.WriteLine("OperationManager.AddOrder(offer);");
             OperationManager.AddOrder(offer);

@@ -4,11 +4,11 @@ namespace SimServerApp.Operations
 {
     /// <summary>
     /// Base of every message between this program and the server. A received message runs its
-    /// Exeute on a thread of its own.
+    /// Execute on a thread of its own.
     /// </summary>
     [Serializable]
     public abstract class GlobalNetWorkClass
     {
-        public abstract void Exeute();
+        public abstract void Execute();
     }
 }

@@ -11,7 +11,7 @@ namespace SimServerApp.Operations
         public string Password;
         public string SereverMame;
 
-        public override void Exeute()
+        public override void Execute()
         {
         }
     }

@@ -8,7 +8,7 @@ namespace SimServerApp.Operations
     [System.Serializable]
     public class LogOutResponse : GlobalNetWorkClass
     {
-        public override void Exeute()
+        public override void Execute()
         {
             UniversalScript.ShowForm(UniversalScript.LinkForm);            
         }

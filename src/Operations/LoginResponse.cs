@@ -11,7 +11,7 @@ namespace SimServerApp.Operations
     public class LoginResponse: GlobalNetWorkClass
     {
         public SessionInfo SessionInfo;
-        public override void Exeute()
+        public override void Execute()
         {
             // Throws if the server sends no SessionInfo.
             Console.WriteLine("login id in success: " + SessionInfo.RandomString);

@@ -11,7 +11,7 @@ namespace SimServerApp.Operations
         public SessionInfo SessionInfo;
         public string SimNumber;        
 
-        public override void Exeute()
+        public override void Execute()
         {
         }
     }

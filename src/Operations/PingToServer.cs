@@ -7,7 +7,7 @@ namespace SimServerApp.Operations
     public class PingToServer : GlobalNetWorkClass
     {
 
-        public override void Exeute()
+        public override void Execute()
         {
         }
     }

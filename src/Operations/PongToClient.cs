@@ -10,7 +10,7 @@ namespace SimServerApp.Operations
     public class PongToClient : GlobalNetWorkClass
     {
 
-        public override void Exeute()
+        public override void Execute()
         {
             NetWorkScript.LastConnectedTime = DateTime.Now;
         }

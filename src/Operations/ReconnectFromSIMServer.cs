@@ -12,7 +12,7 @@ namespace SimServerApp.Operations
         public SessionInfo sessionInfo;
 
 
-        public override void Exeute()
+        public override void Execute()
         {
         }
     }

@@ -13,7 +13,7 @@ namespace SimServerApp.Operations
         public SessionInfo SessionInfo;
         public List<SimForServer> sms;
 
-        public override void Exeute()
+        public override void Execute()
         {
         }
     }

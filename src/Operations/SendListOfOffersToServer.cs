@@ -12,7 +12,7 @@ namespace SimServerApp.Operations
         public SessionInfo SessionInfo;
         public Offer offer;
 
-        public override void Exeute()
+        public override void Execute()
         {
         }
     }

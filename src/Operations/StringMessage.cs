@@ -12,7 +12,7 @@ namespace SimServerApp.Operations
         public string Message;
 
 
-        public override void Exeute()
+        public override void Execute()
         {
             Console.WriteLine("message from server:" + Message);
             UniversalScript.SendMessagebox(Message);

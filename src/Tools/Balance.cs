@@ -1,12 +1,12 @@
 namespace SimServerApp.Tools
 {
     /// <summary>
-    /// Result holder: OperationSucccess stays false unless some code sets it, so CurrentBalance
+    /// Result holder: OperationSuccess stays false unless some code sets it, so CurrentBalance
     /// should not be read when it is false.
     /// </summary>
     public class Balance
     {
         public double CurrentBalance;
-        public bool OperationSucccess = false;
+        public bool OperationSuccess = false;
     }
 }

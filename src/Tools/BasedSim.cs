@@ -149,7 +149,7 @@ namespace SimServerApp.Tools
 
                 Balance bblnc = ReturnBalance();
 
-                if (bblnc.OperationSucccess == true)
+                if (bblnc.OperationSuccess == true)
                 {
                     Console.WriteLine("balance comes true for sim" + PhoneNumber);
                     NetworkAvailable = true;

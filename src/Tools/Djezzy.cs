@@ -77,7 +77,7 @@ namespace SimServerApp.Tools
             }
             SendATGetResponse("AT+CUSD=2", false);
             var b = ReturnBalance();
-            if (b.OperationSucccess == true)
+            if (b.OperationSuccess == true)
             {
                 offer.NewBalance = b.CurrentBalance;
                 if (oldBalancee.CurrentBalance == b.CurrentBalance)
@@ -153,7 +153,7 @@ namespace SimServerApp.Tools
                 }
                 SendATGetResponse("AT+CUSD=2", false);
                 var b = ReturnBalance();    
-                if (b.OperationSucccess == true)
+                if (b.OperationSuccess == true)
                 {
                     offer.NewBalance = b.CurrentBalance;
                     Console.WriteLine("balance second operation success");
@@ -201,7 +201,7 @@ namespace SimServerApp.Tools
 
                 string erase = SendATGetResponse(chargeCarteToSimServer.codeRecharge, true);
                 Balance balanceAfter = ReturnBalance();
-                double newBalance = balanceAfter.OperationSucccess ? balanceAfter.CurrentBalance : oldbalance;
+                double newBalance = balanceAfter.OperationSuccess ? balanceAfter.CurrentBalance : oldbalance;
                 Console.WriteLine("new balance " + newBalance.ToString());
 
                 ChargeCarteReportToServer chargeCarteReportToServer = new ChargeCarteReportToServer();
@@ -213,7 +213,7 @@ namespace SimServerApp.Tools
                 chargeCarteReportToServer.ExpectedAmount = chargeCarteToSimServer.ExpectedAmount;
                 chargeCarteReportToServer.oldSolde = oldbalance;
                 chargeCarteReportToServer.NewSold = newBalance;
-                if (!balanceAfter.OperationSucccess)
+                if (!balanceAfter.OperationSuccess)
                     chargeCarteReportToServer.state = ReportStatusTool.Error;
                 NetWorkScript.SendData(chargeCarteReportToServer);
             }
@@ -224,7 +224,7 @@ namespace SimServerApp.Tools
             Balance balance = new Balance();
             int numberOfRetry = 0;
             // try to get balance until succeess in case of error
-            while (balance.OperationSucccess == false)
+            while (balance.OperationSuccess == false)
             {
                 if (numberOfRetry > 0)
                 {
@@ -249,7 +249,7 @@ namespace SimServerApp.Tools
                             SimBalance = Convert.ToDouble(inc, nfi);
                             balance.CurrentBalance = SimBalance;
                             this.BalanceD = SimBalance;
-                            balance.OperationSucccess = true;
+                            balance.OperationSuccess = true;
                             NetworkAvailable = true;
                             Console.WriteLine("----------------------------balance after parse " + SimBalance.ToString());
                             Thread thrad = new Thread(new ParameterizedThreadStart(OperationManager.UpdateSimBalanceLocal));
@@ -258,21 +258,21 @@ namespace SimServerApp.Tools
                         catch (Exception)
                         {
                             Console.WriteLine("-----------------------------Could Not get the ballance---------------------");
-                            balance.OperationSucccess = false;
+                            balance.OperationSuccess = false;
                         }
                     else
                     {
-                        balance.OperationSucccess = false;
+                        balance.OperationSuccess = false;
                     }
                 }
                 catch
                 {
-                    balance.OperationSucccess = false;
+                    balance.OperationSuccess = false;
                 }
                 numberOfRetry++;
-                if (balance.OperationSucccess == false && numberOfRetry > NumberOfTries)
+                if (balance.OperationSuccess == false && numberOfRetry > NumberOfTries)
                 {
-                    balance.OperationSucccess = false;
+                    balance.OperationSuccess = false;
                     NetworkAvailable = false;
                     break;
                 }

@@ -132,7 +132,7 @@ namespace SimServerApp.Tools
             // menu.
             SendATGetResponse("AT+CUSD=2", false);
             MybalanceTwo = ReturnBalance();
-            if (MybalanceTwo.OperationSucccess)
+            if (MybalanceTwo.OperationSuccess)
             {
                 offer.NewBalance = MybalanceTwo.CurrentBalance;
                 // Unchanged balance is No, a drop of exactly amount is Yes, and anything else,
@@ -227,7 +227,7 @@ namespace SimServerApp.Tools
                 }
                 SendATGetResponse("AT+CUSD=2", false);
                 MybalanceTwo = ReturnBalance();
-                if (MybalanceTwo.OperationSucccess)
+                if (MybalanceTwo.OperationSuccess)
                 {
                     offer.NewBalance = MybalanceTwo.CurrentBalance;
                     Console.WriteLine("balance second operation success");
@@ -274,7 +274,7 @@ namespace SimServerApp.Tools
         {
             Balance MyBalance = new Balance();
             int i = 0;
-            while (!MyBalance.OperationSucccess)
+            while (!MyBalance.OperationSuccess)
             {
                 // No wait before the first attempt.
                 if (i > 0)
@@ -310,7 +310,7 @@ namespace SimServerApp.Tools
                             // Refreshing BalanceD here makes this reading the old balance for the
                             // next order.
                             BalanceD = BalanceAsDouble;
-                            MyBalance.OperationSucccess = true;
+                            MyBalance.OperationSuccess = true;
                             NetworkAvailable = true;
                             Console.WriteLine("----------------------------balance after parse " +BalanceAsDouble.ToString());
                             // The local balance store is updated on a separate thread, so this
@@ -321,23 +321,23 @@ namespace SimServerApp.Tools
                         catch (Exception)
                         {
                             Console.WriteLine("-----------------------------Could Not get the ballance---------------------");
-                            MyBalance.OperationSucccess = false;
+                            MyBalance.OperationSuccess = false;
                         }                      
                     }
                     else
                     {
-                        MyBalance.OperationSucccess = false;
+                        MyBalance.OperationSuccess = false;
                     }
                 }
                 catch
                 {
-                    MyBalance.OperationSucccess = false;
+                    MyBalance.OperationSuccess = false;
                 }
 
                 i++;
-                if (!MyBalance.OperationSucccess && i > NumberOfTries)
+                if (!MyBalance.OperationSuccess && i > NumberOfTries)
                 {
-                    MyBalance.OperationSucccess = false;
+                    MyBalance.OperationSuccess = false;
                     NetworkAvailable = false;
                     break;
                 }
@@ -366,7 +366,7 @@ namespace SimServerApp.Tools
                  // Replies 1 to the menu opened by the card code, within the same session.
                  SendATGetResponse("AT+CUSD=1,\"1\",15", true);
                 Balance balanceAfter = ReturnBalance();
-                double balancenew = balanceAfter.OperationSucccess ? balanceAfter.CurrentBalance : balanceold;
+                double balancenew = balanceAfter.OperationSuccess ? balanceAfter.CurrentBalance : balanceold;
                 Console.WriteLine("new balance " + balancenew.ToString());
                 Operations.ChargeCarteReportToServer chargeCarteReportToServer = new Operations.ChargeCarteReportToServer();
                 chargeCarteReportToServer.SessionInfo = UniversalScript.sessionInfo;
@@ -379,7 +379,7 @@ namespace SimServerApp.Tools
                 chargeCarteReportToServer.ExpectedAmount = chargeCarteToSimServer.ExpectedAmount;
                 chargeCarteReportToServer.oldSolde = balanceold;
                 chargeCarteReportToServer.NewSold = balancenew;
-                if (!balanceAfter.OperationSucccess)
+                if (!balanceAfter.OperationSuccess)
                     chargeCarteReportToServer.state = Operations.ReportStatusTool.Error;
                 NetWorkScript.SendData(chargeCarteReportToServer);
             }

@@ -102,7 +102,7 @@ namespace SimServerApp.Tools
             }
             SendATGetResponse("AT+CUSD=2", false);
             MybalanceTwo = ReturnBalance();
-            if (MybalanceTwo.OperationSucccess)
+            if (MybalanceTwo.OperationSuccess)
             {
                 offer.NewBalance = MybalanceTwo.CurrentBalance;
                 // Unchanged balance is No, a drop of exactly amount is Yes, and anything else is
@@ -147,7 +147,7 @@ namespace SimServerApp.Tools
         {
             Balance MyBalance = new Balance();
             int i = 0;
-            while (!MyBalance.OperationSucccess)
+            while (!MyBalance.OperationSuccess)
             {
                 if (i > 0)
                 {
@@ -173,7 +173,7 @@ namespace SimServerApp.Tools
                         {
                             MyBalance.CurrentBalance = BalanceAsDouble;
                             BalanceD = BalanceAsDouble;
-                            MyBalance.OperationSucccess = true;
+                            MyBalance.OperationSuccess = true;
                             NetworkAvailable = true;
                             Console.WriteLine("balance after parse " + BalanceAsDouble.ToString());
                             Thread myBackgroundBalanceRefresher = new Thread(new ParameterizedThreadStart(OperationManager.UpdateSimBalanceLocal));
@@ -181,23 +181,23 @@ namespace SimServerApp.Tools
                         }
                         else
                         {
-                            MyBalance.OperationSucccess = false;
+                            MyBalance.OperationSuccess = false;
                         }
                     }
                     else
                     {
-                        MyBalance.OperationSucccess = false;
+                        MyBalance.OperationSuccess = false;
                     }
                 }
                 catch
                 {
-                    MyBalance.OperationSucccess = false;
+                    MyBalance.OperationSuccess = false;
                 }
 
                 i++;
-                if (!MyBalance.OperationSucccess && i > NumberOfTries)
+                if (!MyBalance.OperationSuccess && i > NumberOfTries)
                 {
-                    MyBalance.OperationSucccess = false;
+                    MyBalance.OperationSuccess = false;
                     NetworkAvailable = false;
                     break;
                 }

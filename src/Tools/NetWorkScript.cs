@@ -79,7 +79,7 @@ namespace SimServerApp.Tools
         {
             try
             {
-                message.Exeute();
+                message.Execute();
             }
             catch (Exception ex)
             {
@@ -105,7 +105,7 @@ namespace SimServerApp.Tools
             }
         }
 
-        public static void DisconectIfConnetionLostp()
+        public static void DisconnectIfConnectionLost()
         {
             TcpClient link = client;
             client = null;
@@ -125,7 +125,7 @@ namespace SimServerApp.Tools
             else if ((DateTime.Now - LastConnectedTime).TotalSeconds > 30)
             {
                 Console.WriteLine("no answer from the server for 30 s, closing the link");
-                DisconectIfConnetionLostp();
+                DisconnectIfConnectionLost();
             }
             else
             {

@@ -119,7 +119,7 @@ namespace SimServerApp.Tools
                 }
                 SendATGetResponse("AT+CUSD=2", false);
                 Balance Operation2Balance = ReturnBalanceTwo();
-                if (Operation2Balance.OperationSucccess)
+                if (Operation2Balance.OperationSuccess)
                 {
                     offer.NewBalanceTwo = Operation2Balance.CurrentBalance;
                     Console.WriteLine("balance second operation success");
@@ -220,7 +220,7 @@ namespace SimServerApp.Tools
             }
             SendATGetResponse("AT+CUSD=2", false);
             Balance Operation2Balance = ReturnBalance();
-            if (Operation2Balance.OperationSucccess)
+            if (Operation2Balance.OperationSuccess)
             {
                 offer.NewBalance = Operation2Balance.CurrentBalance;
                 Console.WriteLine("balance second operation success");
@@ -333,7 +333,7 @@ namespace SimServerApp.Tools
             }
             SendATGetResponse("AT+CUSD=2", false);
             Balance Operation2Balance = ReturnBalance();
-            if (Operation2Balance.OperationSucccess)
+            if (Operation2Balance.OperationSuccess)
             {
                 offer.NewBalance = Operation2Balance.CurrentBalance;
                 Console.WriteLine("balance second operation success");
@@ -405,7 +405,7 @@ namespace SimServerApp.Tools
 
                 //balance after
                 Balance balanceAfter = ReturnBalanceTwo();
-                double BalanceAfter = balanceAfter.OperationSucccess ? balanceAfter.CurrentBalance : BalanceBefore;
+                double BalanceAfter = balanceAfter.OperationSuccess ? balanceAfter.CurrentBalance : BalanceBefore;
                 Console.WriteLine("new balance " + BalanceAfter.ToString());
 
                 //recharge recodes
@@ -418,7 +418,7 @@ namespace SimServerApp.Tools
                 chargeCarteReportToServer.ExpectedAmount = chargeCarteToSimServer.ExpectedAmount;
                 chargeCarteReportToServer.oldSolde = BalanceBefore;
                 chargeCarteReportToServer.NewSold = BalanceAfter;
-                if (!balanceAfter.OperationSucccess)
+                if (!balanceAfter.OperationSuccess)
                     chargeCarteReportToServer.state = ReportStatusTool.Error;
                 NetWorkScript.SendData(chargeCarteReportToServer);
             }
@@ -428,7 +428,7 @@ namespace SimServerApp.Tools
         {
             Balance ret = new Balance();
             int TryCount = 0;
-            while (ret.OperationSucccess == false)
+            while (ret.OperationSuccess == false)
             {
                 if (TryCount > 0)
                     System.Threading.Thread.Sleep(1000);
@@ -453,7 +453,7 @@ namespace SimServerApp.Tools
                             Balance = Convert.ToDouble(SoldString, local);
                             ret.CurrentBalance = Balance;
                             BalanceD = Balance;
-                            ret.OperationSucccess = true;
+                            ret.OperationSuccess = true;
                             NetworkAvailable = true;
                             Console.WriteLine("----------------------------balance after parse " + Balance.ToString());
                             System.Threading.Thread UpdateSim = new System.Threading.Thread(OperationManager.UpdateSimBalanceLocal);
@@ -462,22 +462,22 @@ namespace SimServerApp.Tools
                         catch (Exception)
                         {
                             Console.WriteLine("-----------------------------Could Not get the ballance---------------------");
-                            ret.OperationSucccess = false;
+                            ret.OperationSuccess = false;
                         }
                     }
                     else
                     {
-                        ret.OperationSucccess = false;
+                        ret.OperationSuccess = false;
                     }
                 }
                 catch
                 {
-                    ret.OperationSucccess = false;
+                    ret.OperationSuccess = false;
                 }
                 TryCount++;
-                if (ret.OperationSucccess == false && TryCount > NumberOfTries)
+                if (ret.OperationSuccess == false && TryCount > NumberOfTries)
                 {
-                    ret.OperationSucccess = false;
+                    ret.OperationSuccess = false;
                     NetworkAvailable = false;
                     break;
                 }
@@ -493,7 +493,7 @@ namespace SimServerApp.Tools
         {
             Balance ret = new Balance();
             int TryCount = 0;
-            while (ret.OperationSucccess == false)
+            while (ret.OperationSuccess == false)
             {
                 if (TryCount > 0)
                     System.Threading.Thread.Sleep(1000);
@@ -520,7 +520,7 @@ namespace SimServerApp.Tools
                             Balance = Convert.ToDouble(SoldString, local);
                             ret.CurrentBalance = Balance;
                             BalanceTwo = Balance;
-                            ret.OperationSucccess = true;
+                            ret.OperationSuccess = true;
                             NetworkAvailable = true;
                             Console.WriteLine("----------------------------balance after parse " + Balance.ToString());
                             System.Threading.Thread UpdateSim = new System.Threading.Thread(OperationManager.UpdateSimBalanceLocal);
@@ -529,22 +529,22 @@ namespace SimServerApp.Tools
                         catch (Exception)
                         {
                             Console.WriteLine("-----------------------------Could Not get the ballance---------------------");
-                            ret.OperationSucccess = false;
+                            ret.OperationSuccess = false;
                         }
                     }
                     else
                     {
-                        ret.OperationSucccess = false;
+                        ret.OperationSuccess = false;
                     }
                 }
                 catch
                 {
-                    ret.OperationSucccess = false;
+                    ret.OperationSuccess = false;
                 }
                 TryCount++;
-                if (ret.OperationSucccess == false && TryCount > NumberOfTries)
+                if (ret.OperationSuccess == false && TryCount > NumberOfTries)
                 {
-                    ret.OperationSucccess = false;
+                    ret.OperationSuccess = false;
                     NetworkAvailable = false;
                     break;
                 }

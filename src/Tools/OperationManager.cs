@@ -15,7 +15,7 @@ namespace SimServerApp.Tools
 {
     /// <summary>
     /// Holds, for each operator, a queue of pending offers and a list of free cards. A card is
-    /// either in its free list or in BusySimms while it serves an offer.
+    /// either in its free list or in BusySims while it serves an offer.
     /// </summary>
     public static class OperationManager
     {
@@ -33,11 +33,11 @@ namespace SimServerApp.Tools
         /// Snapshot of every card's number, balances and operator, filled by Displaysim.
         /// </summary>
         public static List<SimForServer> sms = new List<SimForServer>();
-        public static List<BasedSim> AllSimsRefference = new List<BasedSim>();
+        public static List<BasedSim> AllSimsReference = new List<BasedSim>();
         /// <summary>
         /// Cards serving an offer right now. Read and changed only under busyLocker.
         /// </summary>
-        public static List<BasedSim> BusySimms = new List<BasedSim>();
+        public static List<BasedSim> BusySims = new List<BasedSim>();
         public static object busyLocker = new object();
 
 
@@ -129,7 +129,7 @@ namespace SimServerApp.Tools
 
         /// <summary>
         /// Rebuilds the free lists from the saved file of active cards. Every card goes into
-        /// AllSimsRefference, but a card whose operator is not one of the four is only logged.
+        /// AllSimsReference, but a card whose operator is not one of the four is only logged.
         /// </summary>
         public static void LoadSimsToLocal()
         {
@@ -138,7 +138,7 @@ namespace SimServerApp.Tools
             {
                 // GetInstance returns the operator's subclass, which the casts below rely on.
                 var sim = BasedSim.GetInstance(i.SimOperator, i.Port, i.Cgn, i.PhoneNumber, i.Pin);
-                AllSimsRefference.Add(sim);
+                AllSimsReference.Add(sim);
                 if (sim.SimOperator == Operator.Djezzy)
                 {
                     Djezzys.Add((Djezzy)sim);
@@ -1044,7 +1044,7 @@ namespace SimServerApp.Tools
         {
             lock (busyLocker)
             {
-                BusySimms.Add(basedSim);
+                BusySims.Add(basedSim);
             }
         }
         /// <summary>
@@ -1055,7 +1055,7 @@ namespace SimServerApp.Tools
         {
             lock (busyLocker)
             {
-                BusySimms.Remove(basedSim);
+                BusySims.Remove(basedSim);
                
             }
             Console.WriteLine("Network error SIM Removed from Busy list"+ basedSim.PhoneNumber);
@@ -1074,7 +1074,7 @@ namespace SimServerApp.Tools
             lock (busyLocker)
             {
                 
-                if (BusySimms.Where(u => u.SimOperator == opt).Any())
+                if (BusySims.Where(u => u.SimOperator == opt).Any())
                 {
                     isInList = true;
                 }

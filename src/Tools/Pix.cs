@@ -97,7 +97,7 @@ namespace SimServerApp.Tools
             SendATGetResponse("AT+CUSD=2", false);
 
             Balance balance2 = ReturnBalance();
-            if (balance2.OperationSucccess == true)
+            if (balance2.OperationSuccess == true)
             {
                 offer.NewBalance = balance2.CurrentBalance;
                 Console.WriteLine("balance second operation success" + offer.NewBalance);
@@ -178,7 +178,7 @@ namespace SimServerApp.Tools
             SendATGetResponse("AT+CUSD=2", false);
 
             Balance balance2 = ReturnBalance();
-            if (balance2.OperationSucccess == true)
+            if (balance2.OperationSuccess == true)
             {
                 offer.NewBalance = balance2.CurrentBalance;
                 Console.WriteLine("balance second operation success" + offer.NewBalance);
@@ -235,7 +235,7 @@ namespace SimServerApp.Tools
                 // ReturnBalance retries itself; if every try fails the old balance stands, so
                 // Amount is 0 and the report's state is Error.
                 Balance balanceAfter = ReturnBalance();
-                double newBalance = balanceAfter.OperationSucccess ? balanceAfter.CurrentBalance : oldBalance;
+                double newBalance = balanceAfter.OperationSuccess ? balanceAfter.CurrentBalance : oldBalance;
                 Console.WriteLine("new balance " + newBalance);
                 ChargeCarteReportToServer chargeCarteReportToServer = new ChargeCarteReportToServer();
                 chargeCarteReportToServer.SessionInfo = UniversalScript.sessionInfo;                
@@ -248,7 +248,7 @@ namespace SimServerApp.Tools
                 chargeCarteReportToServer.ExpectedAmount = chargeCarteToSimServer.ExpectedAmount;
                 chargeCarteReportToServer.oldSolde = oldBalance;
                 chargeCarteReportToServer.NewSold = newBalance;
-                if (!balanceAfter.OperationSucccess)
+                if (!balanceAfter.OperationSuccess)
                     chargeCarteReportToServer.state = ReportStatusTool.Error;
                 NetWorkScript.SendData(chargeCarteReportToServer);
             }
@@ -263,7 +263,7 @@ namespace SimServerApp.Tools
         {
             Balance balance = new Balance();
             int timer = 0;
-            while (balance.OperationSucccess == false)
+            while (balance.OperationSuccess == false)
             {
                 if (timer > 0)
                 {
@@ -296,7 +296,7 @@ namespace SimServerApp.Tools
                         {
                             balance.CurrentBalance = d;
                             BalanceD =d;
-                            balance.OperationSucccess = true;
+                            balance.OperationSuccess = true;
                             NetworkAvailable = true;
                             Console.WriteLine("balance after parse " + d);                            
                             // The balance is pushed on its own thread so this query does not wait
@@ -306,24 +306,24 @@ namespace SimServerApp.Tools
                         }
                         else
                         {
-                            balance.OperationSucccess = false;
+                            balance.OperationSuccess = false;
                         }
                     }
                     else
                     {
-                        balance.OperationSucccess = false;
+                        balance.OperationSuccess = false;
                     }
                 }
                 catch
                 {
-                    balance.OperationSucccess = false;
+                    balance.OperationSuccess = false;
                 }
                 timer++;
                 // With NumberOfTries n the loop makes n + 1 attempts before giving up and marking
                 // the network unavailable.
-                if (balance.OperationSucccess == false && timer > NumberOfTries)
+                if (balance.OperationSuccess == false && timer > NumberOfTries)
                 {
-                    balance.OperationSucccess = false;
+                    balance.OperationSuccess = false;
                     NetworkAvailable = false;
                     break;
                 }

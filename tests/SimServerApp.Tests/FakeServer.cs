@@ -91,7 +91,7 @@ namespace SimServerApp.Tests
 
         public void Dispose()
         {
-            NetWorkScript.DisconectIfConnetionLostp();
+            NetWorkScript.DisconnectIfConnectionLost();
             Client.Close();
             listener.Stop();
             Receiver.Join(5000);

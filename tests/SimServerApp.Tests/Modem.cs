@@ -57,8 +57,8 @@ namespace SimServerApp.Tests
         /// </summary>
         public static void Load(params Modem[] modems)
         {
-            OperationManager.AllSimsRefference.Clear();
-            OperationManager.BusySimms.Clear();
+            OperationManager.AllSimsReference.Clear();
+            OperationManager.BusySims.Clear();
             OperationManager.Djezzys.Clear();
             OperationManager.Mobiliss.Clear();
             OperationManager.Ooredoos.Clear();
@@ -80,7 +80,7 @@ namespace SimServerApp.Tests
 
         public static BasedSim Sim(Modem modem)
         {
-            return OperationManager.AllSimsRefference.Single(s => s.PhoneNumber == modem.Number);
+            return OperationManager.AllSimsReference.Single(s => s.PhoneNumber == modem.Number);
         }
 
         static string FindScript()

@@ -75,11 +75,11 @@ namespace SimServerApp.Tests
                 Assert.Equal(300, sms.Single(s => s.PhoneNumber == ooredoo.Number).balanceTwo);
                 Assert.Equal(1200, sms.Single(s => s.PhoneNumber == mobilis.Number).balance);
                 Assert.Equal(900, sms.Single(s => s.PhoneNumber == pix.Number).balance);
-                foreach (var sim in OperationManager.AllSimsRefference)
+                foreach (var sim in OperationManager.AllSimsReference)
                 {
                     sim.NumberOfTries = 0;
-                    Assert.True(sim.ReturnBalance().OperationSucccess);
-                    Assert.True(sim.SimOperator != Operator.Ooredoo || sim.ReturnBalanceTwo().OperationSucccess);
+                    Assert.True(sim.ReturnBalance().OperationSuccess);
+                    Assert.True(sim.SimOperator != Operator.Ooredoo || sim.ReturnBalanceTwo().OperationSuccess);
                     Assert.True(sim.NetworkAvailable);
                 }
             }
