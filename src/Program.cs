@@ -15,7 +15,7 @@ namespace SimServerApp
             Application.EnableVisualStyles();
             Application.SetCompatibleTextRenderingDefault(false);
             UniversalScript.globalForm = new GlobalForm();
-            UniversalScript.LinkForm = new Form1();
+            UniversalScript.LinkForm = new LinkForm();
             UniversalScript.scanForm = new ScanForm();
             UniversalScript.dashBoard = new DashBoard();
             Application.Run(UniversalScript.scanForm);

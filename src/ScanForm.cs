@@ -20,7 +20,7 @@ namespace SimServerApp
             InitializeComponent();
         }
 
-        private void button1_Click(object sender, EventArgs e)
+        private void scanButton_Click(object sender, EventArgs e)
         {
             // The scan blocks for many seconds on each port, so it runs off the UI thread. The
             // form is passed so the scanner can call back when it is done.
@@ -97,7 +97,7 @@ namespace SimServerApp
         /// Writes only active sims to pathForActiveSims and replaces any earlier content, so an
         /// empty selection saves an empty list.
         /// </summary>
-        private void button3_Click(object sender, EventArgs e)
+        private void submitButton_Click(object sender, EventArgs e)
         {
             List<SIMNotReady> tempAplpySimReady = new List<SIMNotReady>();
             foreach (var item in sims2)
@@ -155,7 +155,7 @@ namespace SimServerApp
             }
         }
 
-        private void button2_Click(object sender, EventArgs e)
+        private void startButton_Click(object sender, EventArgs e)
         {
             //starting universal script
 

@@ -20,7 +20,7 @@ namespace SimServerApp
         public static AutoResetEvent AutoResetEvent1 = new AutoResetEvent(false);
         public static Queue<GlobalNetWorkClass> Queue1 = new Queue<GlobalNetWorkClass>();
         public static GlobalForm globalForm;
-        public static Form1 LinkForm;
+        public static LinkForm LinkForm;
         public static ScanForm scanForm;
         public static DashBoard dashBoard;
         public static string pathLoginData;

@@ -83,7 +83,7 @@ namespace SimServerApp.Tests
         [Fact]
         public void LogOutResponseShowsTheLinkForm()
         {
-            UniversalScript.LinkForm = new Form1();
+            UniversalScript.LinkForm = new LinkForm();
             using (var server = new FakeServer())
             {
                 server.Send(new LogOutResponse());

@@ -6,9 +6,9 @@ namespace SimServerApp
     /// <summary>
     /// The link form: sends the wholesaler's ID, password and server name to the server.
     /// </summary>
-    public partial class Form1 : Form
+    public partial class LinkForm : Form
     {
-        public Form1()
+        public LinkForm()
         {
             InitializeComponent();
             // LogOutResponse shows this form from the network thread, so its handle belongs to
@@ -16,15 +16,15 @@ namespace SimServerApp
             CreateHandle();
         }
 
-        private void button1_Click(object sender, EventArgs e)
+        private void linkButton_Click(object sender, EventArgs e)
         {
             int id;
-            if (!int.TryParse(textBox1.Text, out id))
+            if (!int.TryParse(wholesalerIdTextBox.Text, out id))
             {
                 UniversalScript.SendMessagebox("The wholesaler ID must be a whole number");
                 return;
             }
-            UniversalScript.LinkThisSimServer(id, textBox2.Text, textBox3.Text);
+            UniversalScript.LinkThisSimServer(id, passwordTextBox.Text, serverNameTextBox.Text);
             Hide();
         }
 
@@ -43,7 +43,7 @@ namespace SimServerApp
         /// <summary>
         /// Closing only hides the form, so LogOutResponse can show it again.
         /// </summary>
-        private void Form1_FormClosing(object sender, FormClosingEventArgs e)
+        private void LinkForm_FormClosing(object sender, FormClosingEventArgs e)
         {
             if (e.CloseReason == CloseReason.UserClosing)
             {
