@@ -14,7 +14,7 @@ namespace SimServerApp
         /// Working copy of the scanned list. Grid edits change these objects, and Submit saves only
         /// the entries marked Active.
         /// </summary>
-        List<SIMNotReady> sims2 = new List<SIMNotReady>();
+        List<SIMNotReady> scannedSims = new List<SIMNotReady>();
         public ScanForm()
         {
             InitializeComponent();
@@ -35,11 +35,11 @@ namespace SimServerApp
         /// </summary>
         public void DisplayScannedSims()
         {
-            sims2 = (List<SIMNotReady>)Serializer.DeSerialiseFromfile(typeof(List<SIMNotReady>), AtCommand.pathForSims);
+            scannedSims = (List<SIMNotReady>)Serializer.DeSerialiseFromfile(typeof(List<SIMNotReady>), AtCommand.pathForSims);
 
 
-            // This second read is only turned into XML for the grid. Edits are applied to sims2,
-            // not to this list.
+            // This second read is only turned into XML for the grid. Edits are applied to
+            // scannedSims, not to this list.
             List<SIMNotReady> sims = (List<SIMNotReady>)Serializer.DeSerialiseFromfile(typeof(List<SIMNotReady>), AtCommand.pathForSims);
 
             string serialisedata = Serializer.SerialiseToString(sims);
@@ -76,8 +76,8 @@ namespace SimServerApp
                 if (!dataGridView1.Columns.Contains("isactive"))
                     dataGridView1.Columns.Add(cb);
 
-                // Every row starts out checked. This only sets the grid, so sims2 entries stay as
-                // loaded until a cell edit copies the row state back.
+                // Every row starts out checked. This only sets the grid, so scannedSims entries stay
+                // as loaded until a cell edit copies the row state back.
                 foreach (DataGridViewRow row in dataGridView1.Rows)
                 {
 
@@ -99,13 +99,13 @@ namespace SimServerApp
         /// </summary>
         private void submitButton_Click(object sender, EventArgs e)
         {
-            List<SIMNotReady> tempAplpySimReady = new List<SIMNotReady>();
-            foreach (var item in sims2)
+            List<SIMNotReady> activeSims = new List<SIMNotReady>();
+            foreach (var item in scannedSims)
             {
 
                 if (item.Active)
                 {
-                    tempAplpySimReady.Add(item);
+                    activeSims.Add(item);
                     Console.WriteLine(item.PhoneNumber + " " + item.Pin);
                     Console.WriteLine("active");
                 }
@@ -115,12 +115,12 @@ namespace SimServerApp
 
                 }
             }
-            Serializer.SerialiseToFile(tempAplpySimReady, AtCommand.pathForActiveSims);
+            Serializer.SerialiseToFile(activeSims, AtCommand.pathForActiveSims);
 
         }
 
         /// <summary>
-        /// Rows are matched to sims2 by phone number, so two sims with the same number always
+        /// Rows are matched to scannedSims by phone number, so two sims with the same number always
         /// update the first match. A missing match, or an empty Pin or PhoneNumber cell, throws and
         /// the edit is dropped with only a console message.
         /// </summary>
@@ -131,18 +131,18 @@ namespace SimServerApp
 
             try
             {
-                var tempor = sims2.Find(u => u.PhoneNumber == dataGridView1.Rows[e.RowIndex].Cells["PhoneNumber"].Value.ToString());
-                sims2.Find(u => u.PhoneNumber == dataGridView1.Rows[e.RowIndex].Cells["PhoneNumber"].Value.ToString()).Pin = dataGridView1.Rows[e.RowIndex].Cells["Pin"].Value.ToString();
+                var tempor = scannedSims.Find(u => u.PhoneNumber == dataGridView1.Rows[e.RowIndex].Cells["PhoneNumber"].Value.ToString());
+                scannedSims.Find(u => u.PhoneNumber == dataGridView1.Rows[e.RowIndex].Cells["PhoneNumber"].Value.ToString()).Pin = dataGridView1.Rows[e.RowIndex].Cells["Pin"].Value.ToString();
                 // The checkbox is the source of truth. The text "Active" column is kept in step so
                 // both show the same state.
                 if ((bool)dataGridView1.Rows[e.RowIndex].Cells["isactive"].Value)
                 {
-                    sims2.Find(u => u.PhoneNumber == dataGridView1.Rows[e.RowIndex].Cells["PhoneNumber"].Value.ToString()).Active = true;
+                    scannedSims.Find(u => u.PhoneNumber == dataGridView1.Rows[e.RowIndex].Cells["PhoneNumber"].Value.ToString()).Active = true;
                     dataGridView1.Rows[e.RowIndex].Cells["Active"].Value = "true";
                 }
                 else
                 {
-                    sims2.Find(u => u.PhoneNumber == dataGridView1.Rows[e.RowIndex].Cells["PhoneNumber"].Value.ToString()).Active = false;
+                    scannedSims.Find(u => u.PhoneNumber == dataGridView1.Rows[e.RowIndex].Cells["PhoneNumber"].Value.ToString()).Active = false;
                     dataGridView1.Rows[e.RowIndex].Cells["Active"].Value = "false";
                 }
 

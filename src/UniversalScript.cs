@@ -17,7 +17,7 @@ namespace SimServerApp
         /// Starts unsignalled, so ConnectToserver blocks after each connection cycle until some
         /// other code calls Set on it.
         /// </summary>
-        public static AutoResetEvent AutoResetEvent1 = new AutoResetEvent(false);
+        public static AutoResetEvent ReconnectEvent = new AutoResetEvent(false);
         public static Queue<GlobalNetWorkClass> Queue1 = new Queue<GlobalNetWorkClass>();
         public static GlobalForm globalForm;
         public static LinkForm LinkForm;
@@ -108,7 +108,7 @@ namespace SimServerApp
         }
         /// <summary>
         /// One pass per connection: connect, receive, then drop the link if it was lost, then wait
-        /// for AutoResetEvent1 before reconnecting.
+        /// for ReconnectEvent before reconnecting.
         /// </summary>
         public static void ConnectToserver()
         {
@@ -118,8 +118,8 @@ namespace SimServerApp
                 NetWorkScript.Connect();
                 NetWorkScript.ReceiveData();
                 NetWorkScript.DisconnectIfConnectionLost();
-                Console.WriteLine("AutoResetEvent1 wait one");
-                AutoResetEvent1.WaitOne();
+                Console.WriteLine("ReconnectEvent wait one");
+                ReconnectEvent.WaitOne();
                 Console.WriteLine("event set");
             }
         }
@@ -150,10 +150,10 @@ namespace SimServerApp
         }
         public static void SendMessagebox(string message)
         {
-            string cation = "Response";
+            string caption = "Response";
             MessageBoxButtons buttons = MessageBoxButtons.OK;
 
-            DialogResult result = MessageBox.Show(message, cation, buttons);
+            DialogResult result = MessageBox.Show(message, caption, buttons);
             if (result == DialogResult.OK)
             {
             }

@@ -36,7 +36,7 @@ namespace SimServerApp.Tools
             #region hi
             string eol = System.Environment.NewLine;
             string ESC = char.ConvertFromUtf32(26);
-            String incomingData = string.Empty;
+            String seenImeis = string.Empty;
             string[] ports = SerialPort.GetPortNames();
             foreach (string port in ports)
             {
@@ -73,13 +73,13 @@ namespace SimServerApp.Tools
                             serialPort.Write("AT+CGSN" + eol);
                             System.Threading.Thread.Sleep(1000);
                             string tempCgn;
-                            String tempobek = serialPort.ReadExisting();
-                            tempobek = DataCleaner("OK", tempobek);
-                            tempobek = DataCleaner("AT+CGSN", tempobek);
-                            tempobek = MSpaceRemover(tempobek);
-                            Console.WriteLine(tempobek);
+                            String reply = serialPort.ReadExisting();
+                            reply = DataCleaner("OK", reply);
+                            reply = DataCleaner("AT+CGSN", reply);
+                            reply = MSpaceRemover(reply);
+                            Console.WriteLine(reply);
 
-                            if (tempobek == "ERROR")
+                            if (reply == "ERROR")
                             {
 
                                 Console.WriteLine("incoming data is error");
@@ -88,7 +88,7 @@ namespace SimServerApp.Tools
                             }
                             // Anything other than all digits, or an empty reply, counts as a
                             // failed try.
-                            if (tempobek.Length == 0 || !tempobek.All(c => c >= '0' && c <= '9'))
+                            if (reply.Length == 0 || !reply.All(c => c >= '0' && c <= '9'))
                             //Veifying if data obtained is numbers
                             {
 
@@ -99,10 +99,10 @@ namespace SimServerApp.Tools
 
                             }
 
-                            // incomingData holds the IMEIs already seen, each ending with ";". A
+                            // seenImeis holds the IMEIs already seen, each ending with ";". A
                             // modem showing on two ports is added once, and i = 3 ends the retries
                             // for this port.
-                            if (incomingData.Contains(tempobek + ";"))
+                            if (seenImeis.Contains(reply + ";"))
                             {
                                 i = 3;
 
@@ -110,16 +110,16 @@ namespace SimServerApp.Tools
                                 if (serialPort.IsOpen) { serialPort.Close(); }
                                 continue ;
                             }
-                            tempCgn = tempobek + ";";
+                            tempCgn = reply + ";";
                             Console.WriteLine("tempcgn formation: " + tempCgn);
 
                             // AT+COPS? reports the network. The operator is found by name in any
                             // of three cases, or by the numeric code.
                             serialPort.Write("AT+COPS?" + eol);
                             System.Threading.Thread.Sleep(1000);
-                            tempobek = serialPort.ReadExisting();
-                            if (tempobek.Contains("djezzy") || tempobek.Contains("Djezzy") || tempobek.Contains("DJEZZY")
-                                || tempobek.Contains("60302"))
+                            reply = serialPort.ReadExisting();
+                            if (reply.Contains("djezzy") || reply.Contains("Djezzy") || reply.Contains("DJEZZY")
+                                || reply.Contains("60302"))
 
                             //Filtering data of djezzy 
 
@@ -133,29 +133,29 @@ namespace SimServerApp.Tools
 
                                 Console.WriteLine("ussd to check number sent");
                                 System.Threading.Thread.Sleep(5000);
-                                tempobek = serialPort.ReadExisting();
-                                Console.WriteLine("Row data: " + tempobek);
-                                tempobek = DataCleaner("AT+CUSD=1,\"*733#\",15", tempobek);
+                                reply = serialPort.ReadExisting();
+                                Console.WriteLine("Row data: " + reply);
+                                reply = DataCleaner("AT+CUSD=1,\"*733#\",15", reply);
 
-                                tempobek = MSpaceRemover(tempobek);
+                                reply = MSpaceRemover(reply);
 
-                                tempobek = MUssdHumanReadable(tempobek);
-                                Console.WriteLine("treated data: " + tempobek);
+                                reply = MUssdHumanReadable(reply);
+                                Console.WriteLine("treated data: " + reply);
                                 // Takes the 9 digits after the first "213" and puts "0" in front,
                                 // for example "...213551234567..." becomes "0551234567". With no
                                 // "213" the result is null.
-                                tempobek = MGetDjezzyNumber(tempobek);
-                                Console.WriteLine("this is the number " + tempobek);
+                                reply = MGetDjezzyNumber(reply);
+                                Console.WriteLine("this is the number " + reply);
 
-                                if (tempobek != null)
+                                if (reply != null)
                                 {
-                                    incomingData += tempCgn;
-                                    // The trailing ";" is kept in incomingData for the duplicate
+                                    seenImeis += tempCgn;
+                                    // The trailing ";" is kept in seenImeis for the duplicate
                                     // check and removed for the stored IMEI.
                                     tempCgn = tempCgn.Remove(tempCgn.Length - 1, 1);
                                    
                                     Console.WriteLine("temp cgn added to the list");
-                                    SIMNotReady simworker = new SIMNotReady(Operator.Djezzy, port, tempCgn, tempobek);
+                                    SIMNotReady simworker = new SIMNotReady(Operator.Djezzy, port, tempCgn, reply);
                                     sims.Add(simworker);
                                     if (serialPort.IsOpen) { serialPort.Close(); }
                                     continue;
@@ -175,8 +175,8 @@ namespace SimServerApp.Tools
 
 
                             }
-                            else if (tempobek.Contains("ooredoo") || tempobek.Contains("Ooredoo") || tempobek.Contains("OOREDOO")
-                                || tempobek.Contains("60303"))
+                            else if (reply.Contains("ooredoo") || reply.Contains("Ooredoo") || reply.Contains("OOREDOO")
+                                || reply.Contains("60303"))
                             //filter data of ooredoo
                             {
 
@@ -187,34 +187,34 @@ namespace SimServerApp.Tools
                                 // buffers are emptied so it does not mix into later reads.
                                 serialPort.Write("AT" + eol);
                                 System.Threading.Thread.Sleep(1000);
-                                tempobek = serialPort.ReadExisting();
+                                reply = serialPort.ReadExisting();
                                 serialPort.DiscardInBuffer();
                                 serialPort.DiscardOutBuffer();
-                                Console.WriteLine(tempobek);
+                                Console.WriteLine(reply);
 
                                 // Puts all SMS storage on the SIM, then deletes every stored
                                 // message with CMGD=1,4, so the later unread list holds only the
                                 // reply.
                                 serialPort.Write("AT+CPMS=\"SM\",\"SM\",\"SM\"" + eol);
                                 System.Threading.Thread.Sleep(1000);
-                                tempobek = serialPort.ReadExisting();
+                                reply = serialPort.ReadExisting();
                                 serialPort.DiscardInBuffer();
                                 serialPort.DiscardOutBuffer();
-                                Console.WriteLine(tempobek);
+                                Console.WriteLine(reply);
 
                                 serialPort.Write("AT+CMGD=1,4" + eol);
                                 System.Threading.Thread.Sleep(1000);
-                                tempobek = serialPort.ReadExisting();
+                                reply = serialPort.ReadExisting();
                                 serialPort.DiscardInBuffer();
                                 serialPort.DiscardOutBuffer();
-                                Console.WriteLine(tempobek);
+                                Console.WriteLine(reply);
 
                                 serialPort.Write("AT+CMGF=1" + eol);
                                 System.Threading.Thread.Sleep(500);
-                                tempobek = serialPort.ReadExisting();
+                                reply = serialPort.ReadExisting();
                                 serialPort.DiscardInBuffer();
                                 serialPort.DiscardOutBuffer();
-                                Console.WriteLine(tempobek);
+                                Console.WriteLine(reply);
 
                                 // Sends "Num" to 333 in text mode. The ESC string is Ctrl-Z (26),
                                 // which ends the message body. The 10 s wait gives the network
@@ -223,10 +223,10 @@ namespace SimServerApp.Tools
                                 System.Threading.Thread.Sleep(100);
                                 serialPort.Write("Num" + ESC);
                                 System.Threading.Thread.Sleep(10000);
-                                tempobek = serialPort.ReadExisting();
+                                reply = serialPort.ReadExisting();
                                 serialPort.DiscardInBuffer();
                                 serialPort.DiscardOutBuffer();
-                                Console.WriteLine(tempobek);
+                                Console.WriteLine(reply);
 
                              
 
@@ -234,23 +234,23 @@ namespace SimServerApp.Tools
 
                                 Console.WriteLine("Num message sent");
                                 System.Threading.Thread.Sleep(1000);
-                                tempobek = serialPort.ReadExisting();
+                                reply = serialPort.ReadExisting();
                                 serialPort.DiscardInBuffer();
                                 serialPort.DiscardOutBuffer();
                                 Console.WriteLine("next is data from sms");
-                                Console.WriteLine(tempobek);
+                                Console.WriteLine(reply);
                                 Console.WriteLine("last was data from sms");
                                 // Clears the SIM again so the next scan does not read this reply.
                                 // Nothing reads the answer to this command.
                                 serialPort.Write("AT+CMGD=1,4" + eol);
-                                if (tempobek.Contains("OK"))
+                                if (reply.Contains("OK"))
                                 {
-                                    tempobek = MSpaceRemover(tempobek);
-                                    tempobek = MGetOoredooNumber(tempobek);
-                                    Console.WriteLine("this is the number " + tempobek);
+                                    reply = MSpaceRemover(reply);
+                                    reply = MGetOoredooNumber(reply);
+                                    Console.WriteLine("this is the number " + reply);
                                     // A valid number is exactly 10 digits after the leading "0" is
                                     // added.
-                                    if (tempobek.Length != 10 || !tempobek.All(c => c >= '0' && c <= '9'))
+                                    if (reply.Length != 10 || !reply.All(c => c >= '0' && c <= '9'))
                                     {
 
                                         i++;
@@ -258,10 +258,10 @@ namespace SimServerApp.Tools
                                         if (serialPort.IsOpen) { serialPort.Close(); }
                                         continue;
                                     }
-                                    incomingData += tempCgn;
+                                    seenImeis += tempCgn;
                                     tempCgn = tempCgn.Remove(tempCgn.Length - 1, 1);
                                     Console.WriteLine("temp cgn added to the list");
-                                    SIMNotReady simworker = new SIMNotReady(Operator.Ooredoo, port, tempCgn, tempobek);
+                                    SIMNotReady simworker = new SIMNotReady(Operator.Ooredoo, port, tempCgn, reply);
                                     sims.Add(simworker);
                                     Console.WriteLine("simworker added");
 
@@ -279,8 +279,8 @@ namespace SimServerApp.Tools
 
 
                             }
-                            else if (tempobek.Contains("mobilis") || tempobek.Contains("Mobilis") || tempobek.Contains("MOBILIS")||
-                                tempobek.Contains("60301"))
+                            else if (reply.Contains("mobilis") || reply.Contains("Mobilis") || reply.Contains("MOBILIS")||
+                                reply.Contains("60301"))
                             //filter data of mobilis
                             {
                                 Console.WriteLine("Mobilis SIM Card phoned");
@@ -291,26 +291,26 @@ namespace SimServerApp.Tools
 
                                 Console.WriteLine("ussd to check number sent");
                                 System.Threading.Thread.Sleep(5000);
-                                tempobek = serialPort.ReadExisting();
+                                reply = serialPort.ReadExisting();
                                 Console.WriteLine("in data in the next line: pure, human readable, number");
                                 Console.WriteLine("pure begin");
-                                Console.WriteLine(tempobek);
+                                Console.WriteLine(reply);
                                 Console.WriteLine("pure end");
 
-                                tempobek = DataCleaner("AT+CUSD=1,\"*101#\",15", tempobek);
+                                reply = DataCleaner("AT+CUSD=1,\"*101#\",15", reply);
 
-                                tempobek = MSpaceRemover(tempobek);
+                                reply = MSpaceRemover(reply);
 
-                                tempobek = MUssdHumanReadable(tempobek);
+                                reply = MUssdHumanReadable(reply);
                                 Console.WriteLine("human begin");
-                                Console.WriteLine(tempobek);
+                                Console.WriteLine(reply);
                                 Console.WriteLine("human end +++ next get number");
-                                tempobek = MGetDjezzyNumber(tempobek);
-                                Console.WriteLine("this is the number " + tempobek);
+                                reply = MGetDjezzyNumber(reply);
+                                Console.WriteLine("this is the number " + reply);
 
-                                if (tempobek != null)
+                                if (reply != null)
                                 {
-                                    incomingData += tempCgn;
+                                    seenImeis += tempCgn;
                                     tempCgn = tempCgn.Remove(tempCgn.Length - 1, 1);
                                     Console.WriteLine("temp cgn added to the list");
 
@@ -333,14 +333,14 @@ namespace SimServerApp.Tools
 
                                     SIMNotReady simworker;
                                     //if (0660 mobilis, 0770 ooredoo/ 0550 DJEZZY)
-                                    if (tempobek.StartsWith("0660"))
+                                    if (reply.StartsWith("0660"))
                                     {
-                                        simworker = new SIMNotReady(Operator.Mobilis, port, tempCgn, tempobek);
+                                        simworker = new SIMNotReady(Operator.Mobilis, port, tempCgn, reply);
 
                                     }
                                     else
                                     {
-                                        simworker = new SIMNotReady(Operator.Pix, port, tempCgn, tempobek);
+                                        simworker = new SIMNotReady(Operator.Pix, port, tempCgn, reply);
 
                                     }
 

@@ -35,7 +35,7 @@ namespace SimServerApp.Tools
         public abstract Balance ReturnBalanceTwo();
         public abstract void RechargeByCard(Operations.ChargeCarteToSimServer chargeCarteToSimServer);
 
-        public static BasedSim GetInstance(Operator simoperator, string portName, string cgn1, string phoneNumber, string pin1)
+        public static BasedSim GetInstance(Operator simoperator, string portName, string cgn, string phoneNumber, string pin)
         {
             if (simoperator == Operator.Ooredoo)
             {
@@ -43,9 +43,9 @@ namespace SimServerApp.Tools
                 {
                     SimOperator = Operator.Ooredoo,
                     Port = portName,
-                    Cgn = cgn1,
+                    Cgn = cgn,
                     PhoneNumber = phoneNumber,
-                    Pin = pin1,
+                    Pin = pin,
                     _SerialPort = new SerialPort(portName)
                 };
             }
@@ -55,9 +55,9 @@ namespace SimServerApp.Tools
                 {
                     SimOperator = Operator.Mobilis,
                     Port = portName,
-                    Cgn = cgn1,
+                    Cgn = cgn,
                     PhoneNumber = phoneNumber,
-                    Pin = pin1,
+                    Pin = pin,
                     _SerialPort = new SerialPort(portName)
                 };
             }
@@ -67,9 +67,9 @@ namespace SimServerApp.Tools
                 {
                     SimOperator = Operator.Djezzy,
                     Port = portName,
-                    Cgn = cgn1,
+                    Cgn = cgn,
                     PhoneNumber = phoneNumber,
-                    Pin = pin1,
+                    Pin = pin,
                     _SerialPort = new SerialPort(portName)
                 };
             }
@@ -79,9 +79,9 @@ namespace SimServerApp.Tools
                 {
                     SimOperator = Operator.Pix,
                     Port = portName,
-                    Cgn = cgn1,
+                    Cgn = cgn,
                     PhoneNumber = phoneNumber,
-                    Pin = pin1,
+                    Pin = pin,
                     _SerialPort = new SerialPort(portName)
                 };
             }
@@ -147,9 +147,9 @@ namespace SimServerApp.Tools
                 using (AutoResetEvent autoreset = new AutoResetEvent(false))
                     autoreset.WaitOne(30000);
 
-                Balance bblnc = ReturnBalance();
+                Balance balance = ReturnBalance();
 
-                if (bblnc.OperationSuccess == true)
+                if (balance.OperationSuccess == true)
                 {
                     Console.WriteLine("balance comes true for sim" + PhoneNumber);
                     NetworkAvailable = true;

@@ -252,8 +252,8 @@ namespace SimServerApp.Tools
                             balance.OperationSuccess = true;
                             NetworkAvailable = true;
                             Console.WriteLine("----------------------------balance after parse " + SimBalance.ToString());
-                            Thread thrad = new Thread(new ParameterizedThreadStart(OperationManager.UpdateSimBalanceLocal));
-                            thrad.Start(this);
+                            Thread thread = new Thread(new ParameterizedThreadStart(OperationManager.UpdateSimBalanceLocal));
+                            thread.Start(this);
                         }
                         catch (Exception)
                         {

@@ -120,7 +120,7 @@ namespace SimServerApp.Tools
         {
             if (client == null)
             {
-                UniversalScript.AutoResetEvent1.Set();
+                UniversalScript.ReconnectEvent.Set();
             }
             else if ((DateTime.Now - LastConnectedTime).TotalSeconds > 30)
             {

@@ -274,8 +274,8 @@ namespace SimServerApp.Tools
             else
             {
                 RemoveFromBusySims(basedSim);
-                Thread myThreadPool = new Thread(basedSim.RetryToConnectToNetwork);
-                myThreadPool.Start();
+                Thread retryThread = new Thread(basedSim.RetryToConnectToNetwork);
+                retryThread.Start();
             }
 
             // The card's operator queue is checked again, so offers that waited on a busy card are

@@ -262,10 +262,10 @@ namespace SimServerApp.Tools
         public override Balance ReturnBalance()
         {
             Balance balance = new Balance();
-            int timer = 0;
+            int tryCount = 0;
             while (balance.OperationSuccess == false)
             {
-                if (timer > 0)
+                if (tryCount > 0)
                 {
                     Thread.Sleep(1000);
                 }
@@ -318,10 +318,10 @@ namespace SimServerApp.Tools
                 {
                     balance.OperationSuccess = false;
                 }
-                timer++;
+                tryCount++;
                 // With NumberOfTries n the loop makes n + 1 attempts before giving up and marking
                 // the network unavailable.
-                if (balance.OperationSuccess == false && timer > NumberOfTries)
+                if (balance.OperationSuccess == false && tryCount > NumberOfTries)
                 {
                     balance.OperationSuccess = false;
                     NetworkAvailable = false;
