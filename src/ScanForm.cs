@@ -67,9 +67,6 @@ namespace SimServerApp
             if (dataSet.Tables.Count > 0)
             {
                 dataGridView1.DataSource = dataSet.Tables[0];
-                BindingSource bindingSource = new BindingSource();
-                bindingSource.DataSource = dataGridView1.DataSource;
-                dataGridView1.DataSource = dataSet.Tables[0];
                 DataGridViewCheckBoxColumn cb = new DataGridViewCheckBoxColumn();
                 cb.Name = "isactive";
                 // The checkbox column is added once, so scanning again reuses it.
@@ -131,7 +128,6 @@ namespace SimServerApp
 
             try
             {
-                var tempor = scannedSims.Find(u => u.PhoneNumber == dataGridView1.Rows[e.RowIndex].Cells["PhoneNumber"].Value.ToString());
                 scannedSims.Find(u => u.PhoneNumber == dataGridView1.Rows[e.RowIndex].Cells["PhoneNumber"].Value.ToString()).Pin = dataGridView1.Rows[e.RowIndex].Cells["Pin"].Value.ToString();
                 // The checkbox is the source of truth. The text "Active" column is kept in step so
                 // both show the same state.

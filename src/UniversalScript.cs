@@ -41,9 +41,8 @@ namespace SimServerApp
                 {
                     try
                     {
-                        SessionInfo getLocal = (SessionInfo)Serializer.DeSerialiseFromfile(typeof(SessionInfo), pathLoginData);
-                        _sessionInfo = getLocal;
-                        return getLocal;
+                        _sessionInfo = (SessionInfo)Serializer.DeSerialiseFromfile(typeof(SessionInfo), pathLoginData);
+                        return _sessionInfo;
                     }
                     catch (Exception e)
                     {
@@ -164,13 +163,11 @@ namespace SimServerApp
         /// </summary>
         public static void ShowForm(Object obj)
         {
-            Form FormOBJ = ((Form)obj);
-            FormOBJ.Show();
+            ((Form)obj).Show();
         }
         public static void CloseForm(Object obj)
         {
-            Form FormOBJ = ((Form)obj);
-            FormOBJ.Close();
+            ((Form)obj).Close();
         }
 
 

@@ -29,7 +29,6 @@ namespace SimServerApp.Tools
         public static void Scanner(object scanForm)
         {
             ScanForm1 = (ScanForm)scanForm;
-            sims = null;
             sims = new List<SIMNotReady>();
 
             Console.WriteLine("path" + pathForSims);

@@ -227,8 +227,7 @@ namespace SimServerApp.Tools
                                 Console.WriteLine("raw data:" + nl + response);
                                 string x = response;
                                 x = dataTosend + x;         // adding the original send data to compare with it 
-                                string treatedData = this.AtCommandResponseTreatment(dataTosend, x);
-                                x = treatedData;
+                                x = this.AtCommandResponseTreatment(dataTosend, x);
                                 if (x == null)
                                 {
                                     Console.WriteLine("treated data from modem is NUUUUUUUUUUUUUUUUUUUUUUUUL");

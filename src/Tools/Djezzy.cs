@@ -13,7 +13,7 @@ namespace SimServerApp.Tools
         {
             if (offer.orderType == OrderType.Order0)
             {
-                string Setussd = SendATGetResponse(@"AT+CUSD=2",false);
+                SendATGetResponse(@"AT+CUSD=2",false);
                 string AtGetBalance = @"AT+CUSD=1,""*760*NUM*PIN#"",15";
                 AtGetBalance = AtGetBalance.Replace("NUM", offer.targetNumber);
                 AtGetBalance = AtGetBalance.Replace("PIN", Pin);
@@ -43,7 +43,6 @@ namespace SimServerApp.Tools
         public override void Orderhandler2(Offer offer)
         {      
             string[] ATarray = new string[] { offer.firstUSSDCode, offer.secondtUSSDCode};
-            string Alldata = string.Empty;
             offer.siMnumber = PhoneNumber;
             Balance oldBalancee = new Balance();
             oldBalancee.CurrentBalance = BalanceD;
@@ -65,7 +64,6 @@ namespace SimServerApp.Tools
                     break;
                 }
                 Console.WriteLine(result);
-                Alldata += result;
                 if ((i + 1) == offer.confirmationNumber)
                 {
                     if (result.Contains(offer.offerHashFinder) == false)
@@ -113,7 +111,6 @@ namespace SimServerApp.Tools
             try
             {
                 string[] ATarray = new string[] { offer.firstUSSDCode, offer.secondtUSSDCode, offer.thirdUSSDCode };
-                string Alldata = string.Empty;
                 offer.siMnumber = PhoneNumber;
                 offer.DateTimeOfExution = DateTime.Now;
                 Balance oldBalancee = new Balance();
@@ -140,7 +137,6 @@ namespace SimServerApp.Tools
                         break;
                     }
                     Console.WriteLine(result);
-                    Alldata += result;
 
                     if ((i + 1) == offer.confirmationNumber)
                     {
@@ -199,7 +195,7 @@ namespace SimServerApp.Tools
                 double oldbalance = BalanceD;
                 Console.WriteLine("oldbalance " + oldbalance.ToString());
 
-                string erase = SendATGetResponse(chargeCarteToSimServer.codeRecharge, true);
+                SendATGetResponse(chargeCarteToSimServer.codeRecharge, true);
                 Balance balanceAfter = ReturnBalance();
                 double newBalance = balanceAfter.OperationSuccess ? balanceAfter.CurrentBalance : oldbalance;
                 Console.WriteLine("new balance " + newBalance.ToString());

@@ -84,8 +84,6 @@ namespace SimServerApp.Tools
             string[] myReportRawListUSSD = new string[2];
             myReportRawListUSSD[0] = offer.firstUSSDCode;
             myReportRawListUSSD[1] = offer.secondtUSSDCode;
-            string myReportRaw;
-            myReportRaw = string.Empty;
             offer.siMnumber = PhoneNumber;
             Balance mybalanceTmp = new Balance();
             // The old balance is the cached BalanceD from the last successful query, not a fresh
@@ -114,7 +112,6 @@ namespace SimServerApp.Tools
                 else
                 {
                     Console.WriteLine(myTmpReport);
-                    myReportRaw = myReportRaw + myTmpReport;
                     // confirmationNumber is 1-based. With 1, the reply to the first code must
                     // contain offerHashFinder before the second code is sent. A value of 0, or one
                     // above the number of codes, never triggers the check.
@@ -182,8 +179,6 @@ namespace SimServerApp.Tools
                 myReportRawListUSSD[0] = offer.firstUSSDCode;
                 myReportRawListUSSD[1] = offer.secondtUSSDCode;
                 myReportRawListUSSD[2] = offer.thirdUSSDCode;
-                string myReportRaw;
-                myReportRaw = string.Empty;
                 offer.siMnumber = PhoneNumber;
                 // Only the three-code path stamps the execution time.
                 offer.DateTimeOfExution = DateTime.Now;
@@ -214,7 +209,6 @@ namespace SimServerApp.Tools
                     else
                     {
                         Console.WriteLine(myTmpReport);
-                        myReportRaw = myReportRaw + myTmpReport;
                         if ((i + 1) == offer.confirmationNumber)
                         {
                             if (!myTmpReport.Contains(offer.offerHashFinder))

@@ -61,8 +61,6 @@ namespace SimServerApp.Tools
             string[] myReportRawListUSSD = new string[2];
             myReportRawListUSSD[0] = offer.firstUSSDCode;
             myReportRawListUSSD[1] = offer.secondtUSSDCode;
-            string myReportRaw;
-            myReportRaw = string.Empty;
             offer.siMnumber = PhoneNumber;
             Balance mybalanceTmp = new Balance();
             // The old balance comes from the cached BalanceD, not a fresh query.
@@ -87,7 +85,6 @@ namespace SimServerApp.Tools
                 }
                 else
                 {
-                    myReportRaw = myReportRaw + myTmpReport;
                     // confirmationNumber is 1-based. When the reply at that step lacks
                     // offerHashFinder, the remaining code is not sent.
                     if ((i + 1) == offer.confirmationNumber)

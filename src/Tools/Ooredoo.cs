@@ -59,7 +59,6 @@ namespace SimServerApp.Tools
             {
                 var list = new[] { offer.firstUSSDCode, offer.secondtUSSDCode };
 
-                String FullResponses = String.Empty;
                 offer.siMnumber = PhoneNumber;
                 offer.DateTimeOfExution = DateTime.Now;
                 Balance Operation1Balance = new Balance();
@@ -78,8 +77,6 @@ namespace SimServerApp.Tools
                         Console.WriteLine("break loop");
                         break;
                     }
-                    else
-                        FullResponses += Response;
                     if (i + 1 == offer.confirmationNumber)
                     {
                         if (Response.Contains(offer.offerHashFinder)==false)
@@ -160,7 +157,6 @@ namespace SimServerApp.Tools
             offer.firstUSSDCode = offer.firstUSSDCode.Replace("*581", "*580");
             var list = new[] { offer.firstUSSDCode, offer.secondtUSSDCode };
 
-            String FullResponses = String.Empty;
             offer.siMnumber = PhoneNumber;
             offer.DateTimeOfExution = DateTime.Now;
             Balance Operation1Balance = new Balance();
@@ -179,8 +175,6 @@ namespace SimServerApp.Tools
                     Console.WriteLine("break loop");
                     break;
                 }
-                else
-                    FullResponses += Response;
                 if (i + 1 == offer.confirmationNumber)
                 {
                     if (Response.Contains(offer.offerHashFinder) == false)
@@ -258,7 +252,6 @@ namespace SimServerApp.Tools
         {
             var list = new[] { offer.firstUSSDCode, offer.secondtUSSDCode, offer.thirdUSSDCode };
 
-            String FullResponses = String.Empty;
             offer.siMnumber = PhoneNumber;
             offer.DateTimeOfExution = DateTime.Now;
             Balance Operation1Balance = new Balance();
@@ -292,8 +285,6 @@ namespace SimServerApp.Tools
                     Console.WriteLine("break loop");
                     break;
                 }
-                else
-                    FullResponses += Response;
                 if (i + 1 == offer.confirmationNumber)
                 {
                     if (Response.Contains(offer.offerHashFinder) == false)

@@ -42,7 +42,6 @@ namespace SimServerApp.Tools
             // Single-step offer: only the first USSD code is sent, so a confirmation step can only
             // match when confirmationNumber is 1.
             string[] ussds = new string[] { offer.firstUSSDCode };
-            string all = string.Empty;            
             offer.siMnumber = PhoneNumber;
             Balance balance1 = new Balance();
             // The old balance is the cached BalanceD, not a fresh query, so a stale cache skews
@@ -78,7 +77,6 @@ namespace SimServerApp.Tools
                 }
 
                 Console.WriteLine(reponse);
-                all = all + reponse;
                 if (offer.offerNeedConfirmation == true)
                 {
                     // confirmationNumber is 1-based, so step i is checked when i + 1 equals it.
@@ -135,7 +133,6 @@ namespace SimServerApp.Tools
             // Two-step offer: both codes are sent in order, with the same per-step rules as
             // Orderhandler1.
             string[] ussds = new string[] { offer.firstUSSDCode, offer.secondtUSSDCode };
-            string all = string.Empty;
             offer.siMnumber = PhoneNumber;
             Balance balance1 = new Balance();
             balance1.CurrentBalance = BalanceD;
@@ -161,7 +158,6 @@ namespace SimServerApp.Tools
                 }
 
                 Console.WriteLine(reponse);
-                all = all + reponse;
                 if (offer.offerNeedConfirmation == true)
                 {
                     if ((i + 1) == offer.confirmationNumber)
