@@ -32,7 +32,6 @@ namespace SimServerApp.Tools
             sims = new List<SIMNotReady>();
 
             Console.WriteLine("path" + pathForSims);
-            #region hi
             string eol = System.Environment.NewLine;
             string ESC = char.ConvertFromUtf32(26);
             String seenImeis = string.Empty;
@@ -383,8 +382,6 @@ namespace SimServerApp.Tools
 
 
             }
-
-            #endregion
 
             //serialization of the list sims 
 
